@@ -1,0 +1,298 @@
+using System;
+using System.Collections.Generic;
+using System.Text;
+using System.Threading;
+using System.ServiceProcess;
+
+namespace RENNEZO
+{
+    public partial class Program : ServiceBase
+    {
+        public static bool FindAttachedDeviecs()
+        {
+            bool flag = false;
+
+            try
+            {
+                RealScan.RSSDKInfo pInfo = new RealScan.RSSDKInfo();
+
+                // The toolkit is started again whenever no scanner was counted, even if it was
+                // started before, so a scanner plugged in later can be picked up on the next call.
+                if (!is_sdk_intialised || CurrentAttachedDev == 0)
+                {
+                    m_result = RealScan.RealScanSDK.RS_InitSDK(null, 0, ref CurrentAttachedDev);
+                    if (m_result != 0)
+                    {
+                        RealScan.RealScanSDK.RS_GetErrString(m_result, ref m_errorMsg);
+                        SaveToLogFile(Logs, "RS_InitSDK Failed");
+                        Console.WriteLine("RS_InitSDK Error: " + m_errorMsg);
+                        SendStatusMessage(DsrNumber, "RS_InitSDK Error", "1", "1", DateTime.Now.ToString(), m_errorMsg);
+                        CurrentAttachedDev = 0;
+                        RealScan.RealScanSDK.RS_ExitAllDevices();
+                        flag = false;
+                        return flag;
+                    }
+                }
+
+                is_sdk_intialised = true;
+
+                if (!UserDefined_PerformPreCheck())
+                {
+                    // With no scanner counted, the toolkit stays up and nothing is reset, so a
+                    // later call can still find a scanner.
+                    if (CurrentAttachedDev <= 0)
+                    {
+                        flag = false;
+                        return flag;
+                    }
+
+                    RemoveRequest(objXmlOpr, RequestID);
+                    WriteDeviceStatus(false, AppDomain.CurrentDomain.BaseDirectory + "DeviceStatus.txt");
+                    IsArrivalSent = false;
+                    IsAquesionInProcess = false;
+                    // Clearing the initialised flag together with the count makes the next call
+                    // run RS_InitSDK again after the toolkit and devices are shut down below.
+                    is_sdk_intialised = false;
+                    CurrentAttachedDev = 0;
+                    IsArrivalSent = false;
+                    RealScan.RealScanSDK.RS_ExitAllDevices();
+                    RealScan.RealScanSDK.RS_ExitSDK();
+                    flag = false;
+                    return flag;
+                }
+
+                RealScan.RSDeviceInfo deviceInfo = new RealScan.RSDeviceInfo();
+                RealScan.RealScanSDK.RS_GetDeviceInfo(deviceHandle, ref deviceInfo);
+
+                m_result = RealScan.RealScanSDK.RS_GetSDKInfo(ref pInfo);
+                if (m_result != 0)
+                {
+                    Console.WriteLine("RS_GetSDKInfo Error");
+                }
+                else
+                {
+                    Console.WriteLine("PreCheck Success");
+                }
+
+                List<string> scanners = new List<string>();
+                scanners.Clear();
+
+                int nIndex = 0;
+                string str;
+
+                while (nIndex < CurrentAttachedDev)
+                {
+                    str = "Scanner_";
+                    str = str + nIndex;
+                    scanners.Add(str);
+
+                    nIndex++;
+                }
+
+                // The scanner names built above are not used in this check, which looks only at
+                // the count.
+                if (CurrentAttachedDev <= 0)
+                {
+                    SaveToLogFile(Logs, "Device not found");
+                    Console.WriteLine("Device not found, please check your device connection!");
+                    SendStatusMessage(DsrNumber, "Device Not Found", "1", "1", DateTime.Now.ToString(), "");
+                    CurrentAttachedDev = 0;
+                    flag = false;
+                }
+                else
+                {
+                    // Any number of attached scanners is reduced to 1 here, so later code works
+                    // only with the first scanner.
+                    CurrentAttachedDev = 1;
+                    flag = true;
+                }
+            }
+            catch (Exception exception)
+            {
+                SendStatusMessage(DsrNumber, "Read Error", "1", "", DateTime.Now.ToString(), exception.Message);
+                SaveToLogFile(Logs, "doStartUp : " + exception.Message);
+                flag = false;
+            }
+
+            return flag;
+        }
+
+        private static void HandleClientComm(object client)
+        {
+            byte[] data = new byte[4096];
+
+            try
+            {
+                while (true)
+                {
+                    string strEOT;
+                    int numberOfBytesRead = 0;
+
+                    try
+                    {
+                        // This reads the shared ServerclientStream, which each new connection
+                        // replaces, not the client passed in to this thread.
+                        numberOfBytesRead = ServerclientStream.Read(data, 0, 4096);
+                    }
+                    catch (Exception exception)
+                    {
+                        SendStatusMessage(DsrNumber, "HandleClientComm Read Error", "1", "", DateTime.Now.ToString(), exception.Message);
+                        return;
+                    }
+
+                    // A read of 0 bytes means the remote side closed the connection, so this
+                    // thread ends.
+                    if (numberOfBytesRead == 0)
+                    {
+                        SendStatusMessage(DsrNumber, "0", "1", "", DateTime.Now.ToString(), "N_0 Connection Close due to 0 Bytes");
+                        return;
+                    }
+
+                    // Each read is treated as one whole request. A request split across reads, or
+                    // two requests in one read, reach TriggerCapture as they arrived.
+                    strEOT = encoder.GetString(data, 0, numberOfBytesRead);
+
+                    SendStatusMessage(DsrNumber, "Receive", "0", "", DateTime.Now.ToString(), strEOT);
+
+                    SaveToLogFile(Logs, strEOT);
+
+                    // A capture is triggered for every received chunk, whatever its content.
+                    TriggerCapture(true, strEOT);
+                }
+            }
+            catch (Exception exception)
+            {
+                SendStatusMessage(DsrNumber, "HandleClientComm Error", "1", "", DateTime.Now.ToString(), exception.Message);
+
+                SaveToLogFile(Logs, "HandleClientComm Error : " + exception.Message);
+            }
+        }
+
+
+        private static int InitialiseDevice()
+        {
+            // 100 is the result for an exception. Any other nonzero value is the error code
+            // returned by the toolkit, and 0 means the scanner opened.
+            int output = 100;
+            
+            try
+            {
+                UsetDefined_MainVars();
+
+                RealScan.RSDeviceInfo deviceInfo = new RealScan.RSDeviceInfo();
+
+                int result;
+
+                bool bStarted;
+
+                // Index 0 opens the first attached scanner, which matches the count being reduced
+                // to 1 in FindAttachedDeviecs.
+                result = RealScan.RealScanSDK.RS_InitDevice(0, ref deviceHandle);
+
+                if (result != 0)
+                {
+                    RealScan.RealScanSDK.RS_GetErrString(result, ref m_errorMsg);
+                    SendStatusMessage(DsrNumber, "Error Opening Scanner", "1", "", DateTime.Now.ToString(), "Not Possible to Open the Scanner :: " + m_errorMsg);
+                    Console.WriteLine("Result of Open Device `" + result + "` Err String " + m_errorMsg);
+                    output = result;
+                    return output;
+                }
+
+                Console.WriteLine("Device opening function returned " + result);
+
+                // The view window is stopped only when preview was still running and the mode is
+                // directDraw. m_prevStopped is then set in either case.
+                if (!m_prevStopped)
+                {
+                    bStarted = (_selectedPrevMode != PrevMode.directDraw);
+
+                    if (bStarted == false)
+                    {
+                        RealScan.RealScanSDK.RS_StopViewWindow(deviceHandle);
+                    }
+                }
+
+                m_prevStopped = true;
+
+                TimeoutTextBox = (0).ToString();
+                ReductionLevel = (100).ToString();
+
+                result = RealScan.RealScanSDK.RS_GetDeviceInfo(deviceHandle, ref deviceInfo);
+                if (result != 0)
+                {
+                    RealScan.RealScanSDK.RS_GetErrString(result, ref m_errorMsg);
+                    SendStatusMessage(DsrNumber, "Error Reading Scanner Info", "1", "1",  DateTime.Now.ToString(), "Cannot Read Scanner Info :: " + m_errorMsg);
+                    Console.WriteLine("Result of Read Scanner Info `" + result + "` Err String " + m_errorMsg);
+                    output = result;
+                    return output;
+                }
+
+                // A failed callback registration is only written to the console. Opening still
+                // counts as successful, and the method returns this result.
+                result = RealScan.RealScanSDK.RS_RegisterAdvPreviewCallback(deviceHandle, advPreviewCallback);
+                if (result != 0)
+                {
+                    RealScan.RealScanSDK.RS_GetErrString(result, ref m_errorMsg);
+                    Console.WriteLine("Result of Register Preview Callback `" + result + "` Err String " + m_errorMsg);
+                }
+
+                // The device ID bytes must be ASCII digits that fit an Int32. Otherwise
+                // Convert.ToInt32 throws, the catch below reports it, and the method returns 100
+                // without setting DsrNumber.
+                DeviceSerialNumber = Convert.ToInt32(Encoding.ASCII.GetString(deviceInfo.deviceID));
+
+                Console.WriteLine("Serial No Read From Scanner " + DeviceSerialNumber);
+
+                // DsrNumber is the product name followed by the serial number, and every later
+                // status message carries it. For example, a product name "RS" and serial 12345
+                // give "RS12345".
+                DsrNumber = Encoding.ASCII.GetString(deviceInfo.productName) + DeviceSerialNumber;
+
+                SendStatusMessage(DsrNumber, "Scanner Connection Successful", "0", "1",  DateTime.Now.ToString(), "Device Serial No " + DsrNumber);
+
+                output = result;
+                return output;
+            }
+            catch (Exception exception)
+            {
+                SendStatusMessage(DsrNumber, "Error Occurred", "1", "", DateTime.Now.ToString(), exception.Message);
+
+                Console.WriteLine("Error in Opening Scanner Device " + exception.Message);
+                SaveToLogFile(Logs, "Error in Opening Scanner Device : " + exception.Message);
+                output = 100;
+                
+            }
+            return output;
+        }
+
+        private static void ListenForClients()
+        {
+            try
+            {
+
+                ServertcpListener.Start();
+
+                while (true)
+                {
+                    // AcceptTcpClient blocks until a client connects. Each client gets its own
+                    // thread, and the loop then goes back to waiting.
+                    Serverclient = ServertcpListener.AcceptTcpClient();
+
+                    ServerclientStream = Serverclient.GetStream();
+
+                    Thread clientThread = new System.Threading.Thread(new ParameterizedThreadStart(HandleClientComm));
+                    clientThread.Start(Serverclient);
+
+                }
+
+            }
+            catch (Exception exception)
+            {
+                // Any exception, including one from Start, ends the listener for good. No more
+                // clients are accepted after that.
+                SendStatusMessage(DsrNumber, "Error Occurred in ListenForClients", "1", "", DateTime.Now.ToString(), exception.Message);
+                SaveToLogFile(Logs, "Error in ListenForClients : " + exception.Message);
+            }
+        }
+    }
+}

@@ -1,0 +1,440 @@
+using System;
+using System.ServiceProcess;
+using System.IO;
+using System.Threading;
+using System.Xml;
+using System.Diagnostics;
+using System.Runtime.CompilerServices;
+using System.Windows.Forms;
+
+namespace RENNEZO
+{
+    public partial class Program : ServiceBase
+    {
+        /// <summary>
+        /// Handles one command file from the server. The whole file is read in a single pass and
+        /// each element is matched by exact, case-sensitive name. A file may hold several commands,
+        /// and they act in document order. Capture work starts only after the pass ends, so every
+        /// attribute is set before the capture thread reads it.
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public static void ReadXmlFromServer(Object path)
+        {
+            // Becomes true only when a CaptureRequest element carries an "id" attribute. Only then
+            // does a capture thread start after the pass.
+            bool acqreq = false;
+            Thread acqthr;
+
+            try
+            {
+                String strVT = path.ToString();
+
+                // The argument is used as a path or URI for the reader. It is not raw XML text.
+                // Any object whose ToString gives a readable location will do.
+                XmlReader = new XmlTextReader(strVT);
+                // With no resolver, external entities and DTDs named in the file are not fetched
+                // while it is read.
+                XmlReader.XmlResolver = null;
+                while (XmlReader.Read())
+                {
+                    if (XmlReader.NodeType == XmlNodeType.Element)
+                    {
+                        if (XmlReader.Name.CompareTo("SCANNER_CHECK_QUALITY_REQUEST") == 0)
+                        {
+                            objXmlOpr.ACK_Request(RequestID, "SCANNER_CHECK_QUALITY_RESPONSE");
+                            sendMsgToServer(true, String.Concat(AppDomain.CurrentDomain.BaseDirectory, "SCANNER_CHECK_QUALITY_RESPONSE"));
+                        }
+
+                        if (XmlReader.Name.CompareTo("SCANNER_CANCEL_REQUEST") == 0)
+                        {
+                            objXmlOpr.ACK_Request(RequestID, "SCANNER_CANCEL_RESPONSE");
+                            sendMsgToServer(false, String.Concat(AppDomain.CurrentDomain.BaseDirectory, "SCANNER_CANCEL_RESPONSE"));
+                        }
+
+                        if (XmlReader.Name.CompareTo("SCANNER_DEVICE_INFO_REQUEST") == 0)
+                        {
+                            ;
+                        }
+
+                        if (XmlReader.Name.CompareTo("SCANNER_ABORT_REQUEST") == 0)
+                        {
+                            sendMsgToServer(false, String.Concat(AppDomain.CurrentDomain.BaseDirectory, "SCANNER_ABORT_RESPONSE"));
+                        }
+
+                        // The ID taken from here is queued in lstreqid. The capture loop below
+                        // runs only if a CaptureRequest id was also seen in this same file. If
+                        // not, the ID stays queued for a later file.
+                        if (XmlReader.Name.CompareTo("FaceCaptureRequest") == 0)
+                        {
+                            if (XmlReader.HasAttributes)
+                            {
+                                for (int i = 0; i < XmlReader.AttributeCount; i++)
+                                {
+                                    XmlReader.MoveToAttribute(i);
+                                    if (XmlReader.Name.CompareTo("ID") == 0)
+                                    {
+                                        // SvrRequestId keeps only the last ID read. It is later
+                                        // used to acknowledge StopRequest and StopResponse.
+                                        SvrRequestId = XmlReader.Value.ToString();
+                                        lstreqid.Add(SvrRequestId);
+                                    }
+                                }
+                            }
+                        }
+
+                        if (XmlReader.Name.CompareTo("CaptureRequest") == 0)
+                        {
+                            // These resets run on every CaptureRequest element, even one with no
+                            // attributes. A MissingObject list placed before the CaptureRequest in
+                            // the file is therefore counted from zero again.
+                            StopRequest = false;
+                            MissingObjectCount = 0;
+                            if (XmlReader.HasAttributes)
+                            {
+                                // CurrentIndex is a shared field, not a local. The
+                                // ExtQualityRequest branch drives its own loop with the same
+                                // field, so both loops rely on running one after the other on this
+                                // thread.
+                                for (CurrentIndex = 0; CurrentIndex < XmlReader.AttributeCount; CurrentIndex++)
+                                {
+                                    XmlReader.MoveToAttribute(CurrentIndex);
+                                    if (XmlReader.Name.CompareTo("id") == 0)
+                                    {
+                                        // These flags are set as soon as an id attribute is found,
+                                        // even when its value matches no known target.
+                                        AcqStarted = true;
+                                        IsAquesionInProcess = true;
+                                        acqreq = true;
+                                        // ObjectToScan numbers 1 to 14 follow the order of this
+                                        // chain. The MissingObject codes below use the same
+                                        // numbers for the same names, so the two lists must change
+                                        // together.
+                                        if (XmlReader.Value.ToString() == "EyeLeft") // 4
+                                        {
+                                            SetDeviceMode(4);
+                                            ObjectToScan = 1;
+                                        }
+                                        else if (XmlReader.Value.ToString() == "EyeRight") // 5
+                                        {
+                                            SetDeviceMode(5);
+                                            ObjectToScan = 2;
+
+                                        }
+                                        else if (XmlReader.Value.ToString() == "FacePortrait") // 3
+                                        {
+                                            SetDeviceMode(3);
+                                            ObjectToScan = 3;
+                                        }
+                                        else if (XmlReader.Value.ToString() == "FourFingersRight") // 2
+                                        {
+                                            SetDeviceMode(2);
+                                            ObjectToScan = 4;
+                                        }
+                                        else if (XmlReader.Value.ToString() == "FourFingersLeft") // 2
+                                        {
+                                            SetDeviceMode(2);
+                                            ObjectToScan = 5;
+                                        }
+                                        else if (XmlReader.Value.ToString() == "LeftThumb")
+                                        {
+                                            ObjectToScan = 6;
+                                        }
+                                        else if (XmlReader.Value.ToString() == "RightThumb") // 2
+                                        {
+                                            SetDeviceMode(2);
+                                            ObjectToScan = 7;
+                                        }
+                                        else if (XmlReader.Value.ToString() == "IndexIndexLeft") // 2
+                                        {
+                                            SetDeviceMode(2);
+                                            ObjectToScan = 8;
+                                        }
+                                        else if (XmlReader.Value.ToString() == "index_LittleLeft") // 2
+                                        {
+                                            SetDeviceMode(2);
+                                            ObjectToScan = 9;
+                                        }
+                                        else if (XmlReader.Value.ToString() == "Indexknuckle_LittleLeft") // 2
+                                        {
+                                            SetDeviceMode(2);
+                                            ObjectToScan = 10;
+                                        }
+                                        else if (XmlReader.Value.ToString() == "IndexIndexRight") // 2
+                                        {
+                                            SetDeviceMode(2);
+                                            ObjectToScan = 11;
+                                        }
+                                        else if (XmlReader.Value.ToString() == "index_LittleRight") // 2
+                                        {
+                                            SetDeviceMode(2);
+                                            ObjectToScan = 12;
+                                        }
+                                        else if (XmlReader.Value.ToString() == "Indexknuckle_LittleRight") // 2
+                                        {
+                                            SetDeviceMode(2);
+                                            ObjectToScan = 13;
+                                        }
+                                        else if (XmlReader.Value.ToString() == "FinalRound") // 2
+                                        {
+                                            SetDeviceMode(2);
+                                            ObjectToScan = 14;
+                                        }
+                                        else
+                                        {
+                                            // An unknown id gives 0, yet acqreq is still true, so
+                                            // a capture thread is started with no target.
+                                            ObjectToScan = 0;
+                                        }
+                                        // This blocks the reading thread for one second for each
+                                        // id attribute read.
+                                        Thread.Sleep(1000);
+                                        Application.DoEvents();
+                                    }
+
+                                    // Only the exact value "True" sets AutoCapture. Any other
+                                    // value leaves the previous setting as it was, because the
+                                    // flag is never cleared here.
+                                    if (XmlReader.Name.CompareTo("AutoCapture") == 0 && XmlReader.HasAttributes)
+                                    {
+                                        AutoCap = XmlReader.Value.ToString();
+                                        if (AutoCap.CompareTo("True") == 0)
+                                        {
+                                            AutoCapture = true;
+                                        }
+
+                                    }
+
+                                }
+                            }
+
+
+                        }
+
+                        if (XmlReader.Name.CompareTo("CaptureResponse") == 0)
+                        {
+                            ;
+                        }
+
+                        if (XmlReader.Name.CompareTo("MissingObject") == 0)
+                        {
+                            // The bounds check keeps writes inside the array. The counter still
+                            // goes up even when the element is skipped or its id matches no name.
+                            // In that case the slot keeps its old value and the following entries
+                            // move down one slot.
+                            if (XmlReader.HasAttributes && MissingObjectCount >= 0 && MissingObjectCount < MissingObject.Length)
+                            {
+                                for (int i = 0; i < XmlReader.AttributeCount; i++)
+                                {
+                                    XmlReader.MoveToAttribute(i);
+                                    // This list stops at code 10. Names for codes 11 to 14, which
+                                    // CaptureRequest accepts, are not stored here.
+                                    if (XmlReader.Name.CompareTo("id") == 0)
+                                    {
+                                        if (XmlReader.Value.ToString() == "EyeLeft")
+                                        {
+                                            MissingObject[MissingObjectCount] = 1;
+                                        }
+                                        else if (XmlReader.Value.ToString() == "EyeRight")
+                                        {
+                                            MissingObject[MissingObjectCount] = 2;
+                                        }
+                                        else if (XmlReader.Value.ToString() == "FacePortrait")
+                                        {
+                                            MissingObject[MissingObjectCount] = 3;
+                                        }
+                                        else if (XmlReader.Value.ToString() == "FourFingersRight")
+                                        {
+                                            MissingObject[MissingObjectCount] = 4;
+                                        }
+                                        else if (XmlReader.Value.ToString() == "FourFingersLeft")
+                                        {
+                                            MissingObject[MissingObjectCount] = 5;
+                                        }
+                                        else if (XmlReader.Value.ToString() == "LeftThumb")
+                                        {
+                                            MissingObject[MissingObjectCount] = 6;
+                                        }
+                                        else if (XmlReader.Value.ToString() == "RightThumb")
+                                        {
+                                            MissingObject[MissingObjectCount] = 7;
+                                        }
+                                        else if (XmlReader.Value.ToString() == "IndexIndexLeft")
+                                        {
+                                            MissingObject[MissingObjectCount] = 8;
+                                        }
+                                        else if (XmlReader.Value.ToString() == "index_LittleLeft")
+                                        {
+                                            MissingObject[MissingObjectCount] = 9;
+                                        }
+                                        else if (XmlReader.Value.ToString() == "Indexknuckle_LittleLeft")
+                                        {
+                                            MissingObject[MissingObjectCount] = 10;
+                                        }
+                                    }
+                                }
+                            }
+                            MissingObjectCount++;
+                        }
+
+                        // The flags are set before capt_stop, so anything polling them sees the
+                        // stop before the device is stopped.
+                        if (XmlReader.Name.CompareTo("StopRequest") == 0)
+                        {
+                            SendVideo = false;
+                            SendSample = true;
+                            IsStopped = true;
+                            StopRequest = true;
+                            capt_stop();
+                            // The acknowledgement file is written first, and only then sent.
+                            objXmlOpr.ACK_Request(SvrRequestId, "StopResponse");
+                            sendMsgToServer(true, String.Concat(AppDomain.CurrentDomain.BaseDirectory, "StopResponse"));
+                            Application.DoEvents();
+                            Thread.Sleep(1000);
+                            // The extended messages go out one second after the stop reply, and
+                            // only when advanced contrast is on.
+                            if (m_advancedContrast == true)
+                            {
+                                objXmlOpr.ACK_RequestWithStartcaptureresult(SvrRequestId, "ExtMessages", true);
+                                sendMsgToServer(true, String.Concat(AppDomain.CurrentDomain.BaseDirectory, "ExtMessages"));
+                                devSendExtMessages("");
+                            }
+                        }
+
+                        // Here the stop is a cancel and not a stop. Unlike the StopRequest branch,
+                        // it also clears IsStartCapture and leaves SendVideo and SendSample
+                        // unchanged.
+                        if (XmlReader.Name.CompareTo("StopResponse") == 0)
+                        {
+                            IsStopped = true;
+                            StopRequest = true;
+                            capt_cancel();
+                            objXmlOpr.ACK_Request(SvrRequestId, "StopResponse");
+                            sendMsgToServer(true, String.Concat(AppDomain.CurrentDomain.BaseDirectory, "StopResponse"));
+                            IsStartCapture = false;
+                        }
+
+                        if (XmlReader.Name.CompareTo("ExtQualityRequest") == 0)
+                        {
+                            isstreamingon = 0;
+                            if (XmlReader.HasAttributes)
+                            {
+                                for (CurrentIndex = 0; CurrentIndex < XmlReader.AttributeCount; CurrentIndex++)
+                                {
+                                    XmlReader.MoveToAttribute(CurrentIndex);
+                                    if (XmlReader.Name.CompareTo("id") == 0)
+                                    {
+                                        IsStartCapture = false;
+                                        responceid = XmlReader.Value.ToString();
+                                    }
+                                }
+                            }
+                        }
+
+                    }
+                }
+                XmlReader.Close();
+
+                // These checks look at files on disk in the base directory, not at the elements
+                // just parsed. A leftover file from an earlier command will also trigger a reply.
+                if (File.Exists(String.Concat(AppDomain.CurrentDomain.BaseDirectory, "ExtQualityRequest")))
+                {
+                    sendMsg(String.Concat(AppDomain.CurrentDomain.BaseDirectory, "ExtQualityResponse"));
+                }
+                if (File.Exists(String.Concat(AppDomain.CurrentDomain.BaseDirectory, "StopRequest")))
+                {
+                    sendMsg(String.Concat(AppDomain.CurrentDomain.BaseDirectory, "StopReponse"));
+                }
+
+                // At most one capture runs for each file. The loop breaks after the first queued
+                // ID. If the list is empty, nothing starts, yet the list is still cleared.
+                if (acqreq)
+                {
+                    foreach (var lh in lstreqid)
+                    {
+                        IsAquesionInProcess = true;
+                        acqthr = new Thread(new ThreadStart(ProcessCaptureRequest));
+                        acqthr.Start();
+                        // Join makes the capture finish before its response file is checked and
+                        // sent. Until then, this thread blocks.
+                        acqthr.Join();
+                        if (File.Exists(String.Concat(AppDomain.CurrentDomain.BaseDirectory, "CaptureResponse")))
+                        {
+                            sendMsg(String.Concat(AppDomain.CurrentDomain.BaseDirectory, "CaptureResponse"));
+                        }
+                        break;
+                    }
+
+                    lstreqid.Clear();
+                }
+                CurrentXMLData = null;
+            }
+            catch (Exception ex)
+            {
+                // If the exception came from the constructor, XmlReader may still point to the
+                // previous reader or be null.
+                XmlReader.Close();
+                WriteErrorLog(DsrNumber, "Service1", "Listen_ReadXml", "ERROR", DateTime.Now.ToString(), ex.Message);
+                Logs.WriteLog("Error " + ex.Message);
+                // Errors are logged, then recovery runs. The exception is not passed on, so the
+                // caller never sees the failure.
+                RecoverFromError();
+            }
+        }
+
+
+        /// <summary>
+        /// Reads from the server stream until a read returns 0 bytes or fails. Each chunk is handed
+        /// to temprcvd on its own.
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private static void ReceiveMsg()
+        {
+            try
+            {
+                // Each Read returns at most 4096 bytes. A message split across reads, or several
+                // messages in one read, reach temprcvd as separate pieces or as one piece.
+                byte[] buffer = new byte[4096];
+                do
+                {
+                    int bytesRead = 0;
+                    // A failed Read is swallowed and leaves bytesRead at 0, so an error ends the
+                    // loop just as a closed connection does.
+                    try
+                    {
+                        bytesRead = clientStream.Read(buffer, 0, 4096);
+                        if (!Debugger.IsAttached)
+                        {
+                            CurrentXMLData = null;
+                        }
+                    }
+                    catch
+                    {
+                    }
+
+                    // Zero bytes means the peer closed the stream or the read failed. The loop
+                    // then exits and listening ends.
+                    if (bytesRead == 0)
+                    {
+                        break;
+                    }
+                    //message has successfully been received
+
+                    msgrcvd = encoder.GetString(buffer, 0, bytesRead);
+                    Logs.XmlEvent(msgrcvd);
+                    temprcvd(false, msgrcvd);
+                    // Sleeping 100 ms after each chunk sets the pace at which chunks are handed
+                    // on.
+                    Thread.Sleep(100);
+
+                    CurrentXMLData = null;
+
+                } while (true);
+            }
+            catch (Exception ex)
+            {
+                WriteErrorLog(DsrNumber, "Service1", "Listen_ReadMsg", "ERROR", DateTime.Now.ToString(), ex.Message);
+                Logs.WriteLog("Error " + ex.Message);
+            }
+        }
+    }
+}
