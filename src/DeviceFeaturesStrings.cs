@@ -12,9 +12,6 @@ namespace RENNEZO
         public DeviceFeaturesStrings()
         {
             TriggerInitialization();
-            // The instance constructor runs TriggerInitialization before calling
-            // t4NbNPnCkW8LXGkpdsF.
-            t4NbNPnCkW8LXGkpdsF(this);
         }
         [MethodImpl(MethodImplOptions.NoInlining)]
         static DeviceFeaturesStrings()

@@ -11,7 +11,6 @@ using System.DirectoryServices.Protocols;
 using System.Runtime.CompilerServices;
 using System.Security.Cryptography;
 using Microsoft.Win32;
-using LORVONIX.Utilities;
 using System.DirectoryServices;
 using System.Management;
 
@@ -36,7 +35,7 @@ namespace RENNEZO
                 // processinitialencodingresponse that later gets written out as a normal response.
                 if (Xmlmessage.Contains("<processinitialencodingresponse"))
                 {
-                    Eventlog.QueryLog(DsrNumber, INFO, "Server", "Error", DateTime.Now.ToString(), "");
+                    logstocsv(DsrNumber, INFO, "Server", "Error", DateTime.Now.ToString(), "");
                 }
                 // Stop responses produce no file and no follow-up read.
                 if (Xmlmessage.Contains("stopresponse"))
@@ -55,7 +54,7 @@ namespace RENNEZO
                         FileWriter.WriteLine(Xmlmessage);
                         FileWriter.Flush();
                         e = Path.GetDirectoryName(AppDomain.CurrentDomain.BaseDirectory) + "\\SvrResposnse.xml";
-                        Eventlog.QueryLog(DsrNumber, INFO, "Server", "Response", DateTime.Now.ToString(), Xmlmessage);
+                        logstocsv(DsrNumber, INFO, "Server", "Response", DateTime.Now.ToString(), Xmlmessage);
                     }
                 }
                 else if (Xmlmessage.Contains("processinitialencodingresponse"))
@@ -66,7 +65,7 @@ namespace RENNEZO
                         FileWriter.WriteLine(Xmlmessage);
                         FileWriter.Flush();
                         e = Path.GetDirectoryName(AppDomain.CurrentDomain.BaseDirectory) + "\\ProcessResponse.xml";
-                        Eventlog.QueryLog(DsrNumber, INFO, "Server", "Response", DateTime.Now.ToString(), Xmlmessage);
+                        logstocsv(DsrNumber, INFO, "Server", "Response", DateTime.Now.ToString(), Xmlmessage);
                     }
                 }
                 else if (Xmlmessage.Contains("arrivalnotifyresponse"))
@@ -77,7 +76,7 @@ namespace RENNEZO
                         FileWriter.WriteLine(Xmlmessage);
                         FileWriter.Flush();
                         e = Path.GetDirectoryName(AppDomain.CurrentDomain.BaseDirectory) + "\\ArrivalResponse.xml";
-                        Eventlog.QueryLog(DsrNumber, INFO, "Server", "Response", DateTime.Now.ToString(), Xmlmessage);
+                        logstocsv(DsrNumber, INFO, "Server", "Response", DateTime.Now.ToString(), Xmlmessage);
                     }
                 }
                 else if (Server)
@@ -112,12 +111,12 @@ namespace RENNEZO
             }
             catch (System.Exception ex)
             {
-                Eventlog.QueryLog(DsrNumber, INFO, "AddMsg", "Error", DateTime.Now.ToString(), ex.Message);
+                logstocsv(DsrNumber, INFO, "AddMsg", "Error", DateTime.Now.ToString(), ex.Message);
                 if (FileWriter != null)
                 {
                     FileWriter.Close();
                 }
-                Logs.LogEvent("AddMsg Exception " + ex.Message);
+                Logs.AddLog("AddMsg Exception " + ex.Message);
                 ResetAfterError();
             }
         }
@@ -172,8 +171,8 @@ namespace RENNEZO
                 SetDeviceStatus("ENCODE_SERVICE_EXCEPTION");
                 m_advancedContrast = true;
                 ComWithServer(true, Path.GetDirectoryName(AppDomain.CurrentDomain.BaseDirectory) + "\\ErrorResponse.xml");
-                Eventlog.QueryLog(DsrNumber, INFO, "CaptureSlap", "Error", DateTime.Now.ToString(), e.Message);
-                Logs.LogEvent("CaptureSlap Exception " + e.Message);
+                logstocsv(DsrNumber, INFO, "CaptureSlap", "Error", DateTime.Now.ToString(), e.Message);
+                Logs.AddLog("CaptureSlap Exception " + e.Message);
                 ResetAfterError();
             }
             return 34;
@@ -213,7 +212,7 @@ namespace RENNEZO
                     IsConnectedToDM = false;
                     IsDMRunning = false;
                     SetDeviceStatus("DEVICE_DETACHED");
-                    Eventlog.QueryLog(DsrNumber, "98", "LORVONIX Server", "", DateTime.Now.ToString(), "The current user name lacks authority to run a digital madeira or does not login to digital madeira");
+                    logstocsv(DsrNumber, "98", "LORVONIX Server", "", DateTime.Now.ToString(), "The current user name lacks authority to run a digital madeira or does not login to digital madeira");
                     // The server is told of the detach only once per arrival; clearing
                     // IsArrivalSent stops repeat reports on later ticks.
                     if (IsArrivalSent)
@@ -228,8 +227,8 @@ namespace RENNEZO
             }
             catch (System.Exception ex)
             {
-                Eventlog.QueryLog(DsrNumber, INFO, "CheckDMState", "Error", DateTime.Now.ToString(), ex.Message);
-                Logs.LogEvent("CheckDMState Exception " + ex.Message);
+                logstocsv(DsrNumber, INFO, "CheckDMState", "Error", DateTime.Now.ToString(), ex.Message);
+                Logs.AddLog("CheckDMState Exception " + ex.Message);
             }
         }
         /// <summary>
@@ -250,8 +249,8 @@ namespace RENNEZO
             }
             catch (System.Exception ex)
             {
-                Eventlog.QueryLog(DsrNumber,INFO, "ComWithserver", "Error", DateTime.Now.ToString(), ex.Message);
-                Logs.LogEvent("Communication with LORVONIX server Exception Occured : " + ex.Message);
+                logstocsv(DsrNumber,INFO, "ComWithserver", "Error", DateTime.Now.ToString(), ex.Message);
+                Logs.AddLog("Communication with LORVONIX server Exception Occured : " + ex.Message);
             }
         }
     }

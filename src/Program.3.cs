@@ -24,14 +24,14 @@ namespace RENNEZO
                 #region "Configuration"
                     // Convert.ToInt32 below throws on a missing or non-numeric port, and the outer
                     // catch logs it before any connect is attempted.
-                    string strDmIp = (string)xmlClintOpr.ReadSingleValue(StringLookup.StringTable.GetString(3050), StringLookup.StringTable.GetString(3078));
-                    string strDmPort = (string)xmlClintOpr.ReadSingleValue(StringLookup.StringTable.GetString(3102), StringLookup.StringTable.GetString(3130));
-                    string strMyPort = (string)xmlClintOpr.ReadSingleValue(StringLookup.StringTable.GetString(3168), StringLookup.StringTable.GetString(3196));
-                    Write(StringLookup.StringTable.GetString(3230) + AppDomain.CurrentDomain.BaseDirectory + StringLookup.StringTable.GetString(3254));
-                    Write("DeviceManagerIP :: " + strDmIp);
-                    Write("DeviceManagerPort :: " + strDmPort);
-                    Write("MyPort :: " + strMyPort);
-                    EventLoging.Add(DsrNumber, StringLookup.StringTable.GetString(3432), StringLookup.StringTable.GetString(3450), AppDomain.CurrentDomain.BaseDirectory, DateTime.Now.ToString(), StringLookup.StringTable.GetString(3462) + strDmIp);
+                    string strDmIp = (string)IniRW.ReadSettingFromINI(StringLookup.StringTable.GetString(3050), StringLookup.StringTable.GetString(3078));
+                    string strDmPort = (string)IniRW.ReadSettingFromINI(StringLookup.StringTable.GetString(3102), StringLookup.StringTable.GetString(3130));
+                    string strMyPort = (string)IniRW.ReadSettingFromINI(StringLookup.StringTable.GetString(3168), StringLookup.StringTable.GetString(3196));
+                    Console.WriteLine(StringLookup.StringTable.GetString(3230) + AppDomain.CurrentDomain.BaseDirectory + StringLookup.StringTable.GetString(3254));
+                    Console.WriteLine("DeviceManagerIP :: " + strDmIp);
+                    Console.WriteLine("DeviceManagerPort :: " + strDmPort);
+                    Console.WriteLine("MyPort :: " + strMyPort);
+                    logstocsv(DsrNumber, StringLookup.StringTable.GetString(3432), StringLookup.StringTable.GetString(3450), AppDomain.CurrentDomain.BaseDirectory, DateTime.Now.ToString(), StringLookup.StringTable.GetString(3462) + strDmIp);
                     int Port = Convert.ToInt32(strDmPort);
                 #endregion
                 // The configured DM port is the first port tried and MyPort the last, inclusive.
@@ -46,6 +46,9 @@ namespace RENNEZO
                         {
                             client = new TcpClient(strDmIp, Port);
                             IsConnectedToDM = true;
+                            clientStream = client.GetStream();
+                            ThrdReadData = new System.Threading.Thread(new System.Threading.ThreadStart(ReceiveMsg));
+                            ThrdReadData.Start();
                         }
                         if (IsConnectedToDM)
                         {
@@ -54,10 +57,10 @@ namespace RENNEZO
                     }
                     catch (Exception ex)
                     {
-                        Write(StringLookup.StringTable.GetString(3528) + Port);
-                        Write(StringLookup.StringTable.GetString(3594) + ex.ToString());
-                        EventLoging.Add(DsrNumber, StringLookup.StringTable.GetString(3628), StringLookup.StringTable.GetString(3660), StringLookup.StringTable.GetString(3672), DateTime.Now.ToString(), ex.ToString() + StringLookup.StringTable.GetString(3738) + Port);
-                        Logs.WriteReadExceptionLog(StringLookup.StringTable.GetString(3804) + Port);
+                        Console.WriteLine(StringLookup.StringTable.GetString(3528) + Port);
+                        Console.WriteLine(StringLookup.StringTable.GetString(3594) + ex.ToString());
+                        logstocsv(DsrNumber, StringLookup.StringTable.GetString(3628), StringLookup.StringTable.GetString(3660), StringLookup.StringTable.GetString(3672), DateTime.Now.ToString(), ex.ToString() + StringLookup.StringTable.GetString(3738) + Port);
+                        Logs.AddErrorLog(StringLookup.StringTable.GetString(3804) + Port);
                         // A failed port clears the flag so the next port is tried, and a fully
                         // failed range leaves IsConnectedToDM false.
                         IsConnectedToDM = false;
@@ -67,19 +70,20 @@ namespace RENNEZO
                     // port has connected.
                     if (!IsArrivalSent && IsConnectedToDM)
                     {
-                        string DtnEvntCde = (string)xmlClintOpr.ReadSingleValue(StringLookup.StringTable.GetString(3870), StringLookup.StringTable.GetString(3900));
-                        string Operation = (string)xmlClintOpr.ReadSingleValue(StringLookup.StringTable.GetString(3926), StringLookup.StringTable.GetString(3956));
-                        objXmlOpr.Update_node(RequestID, StringLookup.StringTable.GetString(3986), StringLookup.StringTable.GetString(4004));
+                        CreateRequiestID();
+                        string DtnEvntCde = (string)IniRW.ReadSettingFromINI(StringLookup.StringTable.GetString(3870), StringLookup.StringTable.GetString(3900));
+                        string Operation = (string)IniRW.ReadSettingFromINI(StringLookup.StringTable.GetString(3926), StringLookup.StringTable.GetString(3956));
+                        objXmlOpr.CreateConnectRequest(RequestID, StringLookup.StringTable.GetString(3986), StringLookup.StringTable.GetString(4004));
                         SendToDMForVDM(false, AppDomain.CurrentDomain.BaseDirectory + StringLookup.StringTable.GetString(4022));
-                        EventLoging.Add(DsrNumber, StringLookup.StringTable.GetString(4048), StringLookup.StringTable.GetString(4080), StringLookup.StringTable.GetString(4098), DateTime.Now.ToString(), StringLookup.StringTable.GetString(4142) + DtnEvntCde + StringLookup.StringTable.GetString(4200) + Operation);
+                        logstocsv(DsrNumber, StringLookup.StringTable.GetString(4048), StringLookup.StringTable.GetString(4080), StringLookup.StringTable.GetString(4098), DateTime.Now.ToString(), StringLookup.StringTable.GetString(4142) + DtnEvntCde + StringLookup.StringTable.GetString(4200) + Operation);
                     }
             }
             catch (Exception ex)
             {
-                Write(StringLookup.StringTable.GetString(4224) + CurrentIndex.ToString());
-                Write(StringLookup.StringTable.GetString(4274) + ex.ToString());
-                EventLoging.Add(DsrNumber, StringLookup.StringTable.GetString(4308), StringLookup.StringTable.GetString(4340), StringLookup.StringTable.GetString(4352), DateTime.Now.ToString(), ex.ToString());
-                Logs.WriteReadExceptionLog(StringLookup.StringTable.GetString(4394) + ex.ToString());
+                Console.WriteLine(StringLookup.StringTable.GetString(4224) + CurrentIndex.ToString());
+                Console.WriteLine(StringLookup.StringTable.GetString(4274) + ex.ToString());
+                logstocsv(DsrNumber, StringLookup.StringTable.GetString(4308), StringLookup.StringTable.GetString(4340), StringLookup.StringTable.GetString(4352), DateTime.Now.ToString(), ex.ToString());
+                Logs.AddErrorLog(StringLookup.StringTable.GetString(4394) + ex.ToString());
             }
         }
 
@@ -101,13 +105,12 @@ namespace RENNEZO
                 if (stridePadding != 0)
                 {
                     int rawIndex = 0;
-                    int bmpDataIndex = (int)(bmpData.Scan0);
+                    IntPtr bmpDataIndex = bmpData.Scan0;
                     for (int iRows = 0; iRows < bmpImage.Height; iRows++)
                     {
                         System.Runtime.InteropServices.Marshal.Copy(RawImage, rawIndex, (IntPtr)bmpDataIndex, (int)bmpImage.Width);
                         // Advance the destination by the full stride but the source by only Width,
-                        // so each row lands at its padded offset. The pointer is held in an int
-                        // here.
+                        // so each row lands at its padded offset.
                         bmpDataIndex += bmpData.Stride;
                         rawIndex += (int)bmpImage.Width;
                     }
@@ -150,13 +153,13 @@ namespace RENNEZO
                 // The new identifier is stored in the shared RequestID and written to the XML
                 // before it is returned.
                 RequestID = _id.ToString();
-                objXmlOpr.Update_node(RequestID);
+                objXmlOpr.CreateRemovalRequest(RequestID);
 
                 return RequestID;
             }
             catch (Exception ex)
             {
-                Logs.WriteReadExceptionLog(StringLookup.StringTable.GetString(4538) + ex.ToString());
+                Logs.AddErrorLog(StringLookup.StringTable.GetString(4538) + ex.ToString());
                 // On failure a fixed string from the table is returned in place of an identifier,
                 // and RequestID keeps its previous value.
                 return StringLookup.StringTable.GetString(4694);
@@ -185,8 +188,8 @@ namespace RENNEZO
             }
             catch (Exception ex)
             {
-                EventLoging.Add(DsrNumber, StringLookup.StringTable.GetString(5018), StringLookup.StringTable.GetString(5054), "", DateTime.Now.ToString(), ex.ToString());
-                Logs.WriteReadExceptionLog(StringLookup.StringTable.GetString(5066) + ex.ToString());
+                logstocsv(DsrNumber, StringLookup.StringTable.GetString(5018), StringLookup.StringTable.GetString(5054), "", DateTime.Now.ToString(), ex.ToString());
+                Logs.AddErrorLog(StringLookup.StringTable.GetString(5066) + ex.ToString());
             }
         }
 
@@ -213,7 +216,7 @@ namespace RENNEZO
             {
                 // Removal is sent only when an arrival was sent earlier. Clearing IsArrivalSent
                 // afterwards lets ConnectWithDM send a fresh arrival later.
-                objXmlOpr.Update_node(RequestID);
+                objXmlOpr.CreateRemovalRequest(RequestID);
                 SendToDMForVDM(false, AppDomain.CurrentDomain.BaseDirectory + StringLookup.StringTable.GetString(5158));
                 IsArrivalSent = false;
                 IsAquesionInProcess = false;

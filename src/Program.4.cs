@@ -24,9 +24,9 @@ namespace RENNEZO
                     if (m_result != 0)
                     {
                         RealScan.RealScanSDK.RS_GetErrString(m_result, ref m_errorMsg);
-                        SaveToLogFile(Logs, "RS_InitSDK Failed");
+                        Logs.AddLog("RS_InitSDK Failed");
                         Console.WriteLine("RS_InitSDK Error: " + m_errorMsg);
-                        SendStatusMessage(DsrNumber, "RS_InitSDK Error", "1", "1", DateTime.Now.ToString(), m_errorMsg);
+                        logstocsv(DsrNumber, "RS_InitSDK Error", "1", "1", DateTime.Now.ToString(), m_errorMsg);
                         CurrentAttachedDev = 0;
                         RealScan.RealScanSDK.RS_ExitAllDevices();
                         flag = false;
@@ -46,8 +46,9 @@ namespace RENNEZO
                         return flag;
                     }
 
-                    RemoveRequest(objXmlOpr, RequestID);
-                    WriteDeviceStatus(false, AppDomain.CurrentDomain.BaseDirectory + "DeviceStatus.txt");
+                    objXmlOpr.CreateRemovalRequest(RequestID);
+                    SendToDMForVDM(false, AppDomain.CurrentDomain.BaseDirectory + "removal.xml");
+                    SetDeviceStatus("DEVICE_DETACHED");
                     IsArrivalSent = false;
                     IsAquesionInProcess = false;
                     // Clearing the initialised flag together with the count makes the next call
@@ -93,9 +94,9 @@ namespace RENNEZO
                 // the count.
                 if (CurrentAttachedDev <= 0)
                 {
-                    SaveToLogFile(Logs, "Device not found");
+                    Logs.AddLog("Device not found");
                     Console.WriteLine("Device not found, please check your device connection!");
-                    SendStatusMessage(DsrNumber, "Device Not Found", "1", "1", DateTime.Now.ToString(), "");
+                    logstocsv(DsrNumber, "Device Not Found", "1", "1", DateTime.Now.ToString(), "");
                     CurrentAttachedDev = 0;
                     flag = false;
                 }
@@ -109,8 +110,8 @@ namespace RENNEZO
             }
             catch (Exception exception)
             {
-                SendStatusMessage(DsrNumber, "Read Error", "1", "", DateTime.Now.ToString(), exception.Message);
-                SaveToLogFile(Logs, "doStartUp : " + exception.Message);
+                logstocsv(DsrNumber, "Read Error", "1", "", DateTime.Now.ToString(), exception.Message);
+                Logs.AddLog("doStartUp : " + exception.Message);
                 flag = false;
             }
 
@@ -136,7 +137,7 @@ namespace RENNEZO
                     }
                     catch (Exception exception)
                     {
-                        SendStatusMessage(DsrNumber, "HandleClientComm Read Error", "1", "", DateTime.Now.ToString(), exception.Message);
+                        logstocsv(DsrNumber, "HandleClientComm Read Error", "1", "", DateTime.Now.ToString(), exception.Message);
                         return;
                     }
 
@@ -144,7 +145,7 @@ namespace RENNEZO
                     // thread ends.
                     if (numberOfBytesRead == 0)
                     {
-                        SendStatusMessage(DsrNumber, "0", "1", "", DateTime.Now.ToString(), "N_0 Connection Close due to 0 Bytes");
+                        logstocsv(DsrNumber, "0", "1", "", DateTime.Now.ToString(), "N_0 Connection Close due to 0 Bytes");
                         return;
                     }
 
@@ -152,19 +153,19 @@ namespace RENNEZO
                     // two requests in one read, reach TriggerCapture as they arrived.
                     strEOT = encoder.GetString(data, 0, numberOfBytesRead);
 
-                    SendStatusMessage(DsrNumber, "Receive", "0", "", DateTime.Now.ToString(), strEOT);
+                    logstocsv(DsrNumber, "Receive", "0", "", DateTime.Now.ToString(), strEOT);
 
-                    SaveToLogFile(Logs, strEOT);
+                    Logs.AddLog(strEOT);
 
                     // A capture is triggered for every received chunk, whatever its content.
-                    TriggerCapture(true, strEOT);
+                    AddMsg(true, strEOT);
                 }
             }
             catch (Exception exception)
             {
-                SendStatusMessage(DsrNumber, "HandleClientComm Error", "1", "", DateTime.Now.ToString(), exception.Message);
+                logstocsv(DsrNumber, "HandleClientComm Error", "1", "", DateTime.Now.ToString(), exception.Message);
 
-                SaveToLogFile(Logs, "HandleClientComm Error : " + exception.Message);
+                Logs.AddLog("HandleClientComm Error : " + exception.Message);
             }
         }
 
@@ -192,7 +193,7 @@ namespace RENNEZO
                 if (result != 0)
                 {
                     RealScan.RealScanSDK.RS_GetErrString(result, ref m_errorMsg);
-                    SendStatusMessage(DsrNumber, "Error Opening Scanner", "1", "", DateTime.Now.ToString(), "Not Possible to Open the Scanner :: " + m_errorMsg);
+                    logstocsv(DsrNumber, "Error Opening Scanner", "1", "", DateTime.Now.ToString(), "Not Possible to Open the Scanner :: " + m_errorMsg);
                     Console.WriteLine("Result of Open Device `" + result + "` Err String " + m_errorMsg);
                     output = result;
                     return output;
@@ -221,7 +222,7 @@ namespace RENNEZO
                 if (result != 0)
                 {
                     RealScan.RealScanSDK.RS_GetErrString(result, ref m_errorMsg);
-                    SendStatusMessage(DsrNumber, "Error Reading Scanner Info", "1", "1",  DateTime.Now.ToString(), "Cannot Read Scanner Info :: " + m_errorMsg);
+                    logstocsv(DsrNumber, "Error Reading Scanner Info", "1", "1",  DateTime.Now.ToString(), "Cannot Read Scanner Info :: " + m_errorMsg);
                     Console.WriteLine("Result of Read Scanner Info `" + result + "` Err String " + m_errorMsg);
                     output = result;
                     return output;
@@ -248,17 +249,17 @@ namespace RENNEZO
                 // give "RS12345".
                 DsrNumber = Encoding.ASCII.GetString(deviceInfo.productName) + DeviceSerialNumber;
 
-                SendStatusMessage(DsrNumber, "Scanner Connection Successful", "0", "1",  DateTime.Now.ToString(), "Device Serial No " + DsrNumber);
+                logstocsv(DsrNumber, "Scanner Connection Successful", "0", "1",  DateTime.Now.ToString(), "Device Serial No " + DsrNumber);
 
                 output = result;
                 return output;
             }
             catch (Exception exception)
             {
-                SendStatusMessage(DsrNumber, "Error Occurred", "1", "", DateTime.Now.ToString(), exception.Message);
+                logstocsv(DsrNumber, "Error Occurred", "1", "", DateTime.Now.ToString(), exception.Message);
 
                 Console.WriteLine("Error in Opening Scanner Device " + exception.Message);
-                SaveToLogFile(Logs, "Error in Opening Scanner Device : " + exception.Message);
+                Logs.AddLog("Error in Opening Scanner Device : " + exception.Message);
                 output = 100;
                 
             }
@@ -290,8 +291,8 @@ namespace RENNEZO
             {
                 // Any exception, including one from Start, ends the listener for good. No more
                 // clients are accepted after that.
-                SendStatusMessage(DsrNumber, "Error Occurred in ListenForClients", "1", "", DateTime.Now.ToString(), exception.Message);
-                SaveToLogFile(Logs, "Error in ListenForClients : " + exception.Message);
+                logstocsv(DsrNumber, "Error Occurred in ListenForClients", "1", "", DateTime.Now.ToString(), exception.Message);
+                Logs.AddLog("Error in ListenForClients : " + exception.Message);
             }
         }
     }

@@ -1,4 +1,6 @@
 using System;
+using System.Collections.Generic;
+using System.Text;
 using System.IO.Ports;
 using System.Management;
 using System.Net.Sockets;
@@ -109,7 +111,7 @@ namespace RENNEZO
             while (true)
             {
                 Thread.Sleep(100);
-                PollAttcahedDevice();
+                PollAttcahedDevice(null, null);
             }
         } 
 
@@ -158,6 +160,9 @@ namespace RENNEZO
                 rawCaptureCallback = new CaptureDataCallback(captureDataCallback);
 
                 Logs = new ApplicationLogging();
+                encoder = new ASCIIEncoding();
+                lstreqid = new List<string>();
+                objXmlOpr = new xmlClintOpr();
 
                 PollDM = new System.Timers.Timer();
                 PollDM.Elapsed += new System.Timers.ElapsedEventHandler(CheckDMState);
@@ -171,12 +176,20 @@ namespace RENNEZO
                 PollDevice.Enabled = true;
                 PollDevice.Start();
 
+                PingT = new System.Timers.Timer();
+                PingT.Elapsed += new System.Timers.ElapsedEventHandler(PingDM);
+                PingT.Interval = 1000;
+                PingT.Enabled = true;
+                PingT.Start();
+
                 Thread t = new Thread(new System.Threading.ThreadStart(sleeps));
+                // The loop never ends, so only a background thread lets the process end at stop.
+                t.IsBackground = true;
                 t.Start();
             }
             catch (Exception ex)
             {
-                logwrite(Logs, "Suprema OtoStart " + Convert.ToString(ex.Message));
+                Logs.AddLog("Suprema OtoStart " + Convert.ToString(ex.Message));
             }
         }
 
@@ -201,7 +214,7 @@ namespace RENNEZO
             catch (Exception ex)
             {
                 logstocsv(DsrNumber, "extern_callback_event", "", "", DateTime.Now.ToString(), Convert.ToString(ex.Message));
-                logwrite(Logs, "Dm" + Convert.ToString(ex.Message));
+                Logs.AddLog("Dm" + Convert.ToString(ex.Message));
             }
         }
     }

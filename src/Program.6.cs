@@ -30,9 +30,9 @@ namespace RENNEZO
                 if (!IsDMRunning)
                 {
                     IsConnectedToDM = false;
-                    CloseMainServer();
-                    CloseSampleServer();
-                    CloseVideoServer();
+                    close_device_recieve_event_socket();
+                    close_Sample_socket();
+                    close_Video_send_socket();
                     IsMainServerStarted = false;
                     IsSampleServerStarted = false;
                     IsVideoServerStarted = false;
@@ -44,37 +44,39 @@ namespace RENNEZO
 
                 if (!IsConnectedToDM)
                 {
-                    ConnectToDM();
+                    ConnectWithDM();
                 }
 
                 // A removal is reported only after an arrival was sent, so an empty port with no
                 // prior arrival stays silent.
                 if (CurrentAttachedDev == 0 && IsArrivalSent)
                 {
-                    SendDeviceRemoved(objXmlOpr, RequestID);
-                    WriteTrace(false, MethodBase.GetCurrentMethod().Name + StringTable.GetString(8738));
+                    objXmlOpr.CreateRemovalRequest(RequestID);
+                    SendToDMForVDM(false, AppDomain.CurrentDomain.BaseDirectory + "removal.xml");
+                    Logs.AddLog(MethodBase.GetCurrentMethod().Name + StringTable.GetString(8738));
                     IsArrivalSent = false;
-                    MainFunctions.HandleException(DsrNumber, StringTable.GetString(8778), StringTable.GetString(8810), StringTable.GetString(8828), DateTime.Now.ToString(), StringTable.GetString(8860));
+                    logstocsv(DsrNumber, StringTable.GetString(8778), StringTable.GetString(8810), StringTable.GetString(8828), DateTime.Now.ToString(), StringTable.GetString(8860));
                 }
                 else if (CurrentAttachedDev == 1 && !IsArrivalSent && IsConnectedToDM)
                 {//No need to send the duplicate Arrival message.
                     // Setting the flag before opening means a slow or failing open cannot lead to
                     // a second arrival on a later tick.
                     IsArrivalSent = true;
-                    operationID = (string)ReadSetting(StringTable.GetString(8904), StringTable.GetString(8934));
-                    serviceID = (string)ReadSetting(StringTable.GetString(8960), StringTable.GetString(8990));
+                    operationID = (string)IniRW.ReadSettingFromINI(StringTable.GetString(8904), StringTable.GetString(8934));
+                    serviceID = (string)IniRW.ReadSettingFromINI(StringTable.GetString(8960), StringTable.GetString(8990));
 
-                    result = OpenDevice();
+                    result = InitialiseDevice();
 
                     // Both 0 and -106 from OpenDevice count as an open device and lead to the
                     // device info reply.
                     if (result == 0 || result == -106)
                     {
-                        ReturnDeviceInfo(objXmlOpr, RequestID, operationID, serviceID, DeviceSerialNumber.ToString());
-                        WriteTrace(false, MethodBase.GetCurrentMethod().Name + StringTable.GetString(9020));
+                        objXmlOpr.CreateArrivalRequest(RequestID, operationID, serviceID, DeviceSerialNumber.ToString());
+                        SendToDMForVDM(false, AppDomain.CurrentDomain.BaseDirectory + "arrival.xml");
+                        Logs.AddLog(MethodBase.GetCurrentMethod().Name + StringTable.GetString(9020));
                         IsArrivalSent = true;
-                        MainFunctions.HandleException(DsrNumber, StringTable.GetString(9046), StringTable.GetString(9078), StringTable.GetString(9096), DateTime.Now.ToString(), "");
-                        WriteStatus(StringTable.GetString(9140));
+                        logstocsv(DsrNumber, StringTable.GetString(9046), StringTable.GetString(9078), StringTable.GetString(9096), DateTime.Now.ToString(), "");
+                        Console.WriteLine(StringTable.GetString(9140));
                     }
                     else
                     {
@@ -83,25 +85,26 @@ namespace RENNEZO
                         // the open.
                         if (IsArrivalSent && IsConnectedToDM)
                         {
-                            SendDeviceRemoved(objXmlOpr, RequestID);
-                            WriteTrace(false, MethodBase.GetCurrentMethod().Name + StringTable.GetString(9208));
+                            objXmlOpr.CreateRemovalRequest(RequestID);
+                            SendToDMForVDM(false, AppDomain.CurrentDomain.BaseDirectory + "removal.xml");
+                            Logs.AddLog(MethodBase.GetCurrentMethod().Name + StringTable.GetString(9208));
                             IsArrivalSent = false;
                             IsAquesionInProcess = false;
                         }
 
-                        WriteStatus(string.Format(StringTable.GetString(9248), result));
+                        Console.WriteLine(string.Format(StringTable.GetString(9248), result));
                     }
                 }
 
-                RefreshAttachedDevice();
+                FindAttachedDeviecs();
                 // Wait a second between passes, on top of the timer interval.
                 Thread.Sleep(1000);
                 PollDevice.Start();
             }
             catch (Exception ex)
             {
-                MainFunctions.HandleException(DsrNumber, StringTable.GetString(9354), StringTable.GetString(9394), "", DateTime.Now.ToString(), ex.Message);
-                WriteLog(Logs, StringTable.GetString(9406) + ex.Message);
+                logstocsv(DsrNumber, StringTable.GetString(9354), StringTable.GetString(9394), "", DateTime.Now.ToString(), ex.Message);
+                Logs.AddLog(StringTable.GetString(9406) + ex.Message);
             }
         }
         #endregion
@@ -140,8 +143,9 @@ namespace RENNEZO
                 // Mark the capture as active before the status goes out, so a request arriving now
                 // waits in the loop above.
                 IsStartCapture = true;
-                SendCaptureStatus(objXmlOpr, SvrRequestId, StringTable.GetString(9490));
-                WriteTrace(true, MethodBase.GetCurrentMethod().Name + StringTable.GetString(9518));
+                objXmlOpr.CreateDeviceManagerCommandResponse(SvrRequestId, StringTable.GetString(9490));
+                SendToDMForVDM(false, AppDomain.CurrentDomain.BaseDirectory + StringTable.GetString(9490) + ".xml");
+                Logs.AddLog(MethodBase.GetCurrentMethod().Name + StringTable.GetString(9518));
 
                 uint imageType = ObjectToScan;
 
@@ -175,13 +179,23 @@ namespace RENNEZO
                         SetDisplayStatus(10u);
                         break;
                 }
+
+                // Wait until the capture ends, is stopped or fails.
+                if (CaptureSlap(ObjectToScan) == 0)
+                {
+                    while (!CaptureGlobals.AcquisitionEnded && !StopRequest && m_result == 0)
+                    {
+                        Thread.Sleep(50);
+                    }
+                }
+                IsStartCapture = false;
             }
             catch (Exception ex)
             {
-                MainFunctions.HandleException(DsrNumber, StringTable.GetString(9570), StringTable.GetString(9616), StringTable.GetString(9628), DateTime.Now.ToString(), ex.Message);
-                WriteLog(Logs, StringTable.GetString(9692) + ex.Message);
+                logstocsv(DsrNumber, StringTable.GetString(9570), StringTable.GetString(9616), StringTable.GetString(9628), DateTime.Now.ToString(), ex.Message);
+                Logs.AddLog(StringTable.GetString(9692) + ex.Message);
                 // A failure partway through ends the capture that was already flagged as started.
-                StopCapture();
+                StopAcquisationProcess();
             }
         }
         #endregion

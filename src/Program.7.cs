@@ -41,14 +41,14 @@ namespace RENNEZO
                     {
                         if (XmlReader.Name.CompareTo("SCANNER_CHECK_QUALITY_REQUEST") == 0)
                         {
-                            objXmlOpr.ACK_Request(RequestID, "SCANNER_CHECK_QUALITY_RESPONSE");
-                            sendMsgToServer(true, String.Concat(AppDomain.CurrentDomain.BaseDirectory, "SCANNER_CHECK_QUALITY_RESPONSE"));
+                            objXmlOpr.CreateDeviceResponse(RequestID, "SCANNER_CHECK_QUALITY_RESPONSE");
+                            SendToDMForVDM(true, String.Concat(AppDomain.CurrentDomain.BaseDirectory, "SCANNER_CHECK_QUALITY_RESPONSE.xml"));
                         }
 
                         if (XmlReader.Name.CompareTo("SCANNER_CANCEL_REQUEST") == 0)
                         {
-                            objXmlOpr.ACK_Request(RequestID, "SCANNER_CANCEL_RESPONSE");
-                            sendMsgToServer(false, String.Concat(AppDomain.CurrentDomain.BaseDirectory, "SCANNER_CANCEL_RESPONSE"));
+                            objXmlOpr.CreateDeviceResponse(RequestID, "SCANNER_CANCEL_RESPONSE");
+                            SendToDMForVDM(false, String.Concat(AppDomain.CurrentDomain.BaseDirectory, "SCANNER_CANCEL_RESPONSE.xml"));
                         }
 
                         if (XmlReader.Name.CompareTo("SCANNER_DEVICE_INFO_REQUEST") == 0)
@@ -58,7 +58,8 @@ namespace RENNEZO
 
                         if (XmlReader.Name.CompareTo("SCANNER_ABORT_REQUEST") == 0)
                         {
-                            sendMsgToServer(false, String.Concat(AppDomain.CurrentDomain.BaseDirectory, "SCANNER_ABORT_RESPONSE"));
+                            objXmlOpr.CreateDeviceResponse(RequestID, "SCANNER_ABORT_RESPONSE");
+                            SendToDMForVDM(false, String.Concat(AppDomain.CurrentDomain.BaseDirectory, "SCANNER_ABORT_RESPONSE.xml"));
                         }
 
                         // The ID taken from here is queued in lstreqid. The capture loop below
@@ -284,19 +285,19 @@ namespace RENNEZO
                             SendSample = true;
                             IsStopped = true;
                             StopRequest = true;
-                            capt_stop();
+                            Force_Capture();
                             // The acknowledgement file is written first, and only then sent.
-                            objXmlOpr.ACK_Request(SvrRequestId, "StopResponse");
-                            sendMsgToServer(true, String.Concat(AppDomain.CurrentDomain.BaseDirectory, "StopResponse"));
+                            objXmlOpr.CreateDeviceResponse(SvrRequestId, "StopResponse");
+                            SendToDMForVDM(true, String.Concat(AppDomain.CurrentDomain.BaseDirectory, "StopResponse.xml"));
                             Application.DoEvents();
                             Thread.Sleep(1000);
                             // The extended messages go out one second after the stop reply, and
                             // only when advanced contrast is on.
                             if (m_advancedContrast == true)
                             {
-                                objXmlOpr.ACK_RequestWithStartcaptureresult(SvrRequestId, "ExtMessages", true);
-                                sendMsgToServer(true, String.Concat(AppDomain.CurrentDomain.BaseDirectory, "ExtMessages"));
-                                devSendExtMessages("");
+                                objXmlOpr.CreateDeviceEventRequest(SvrRequestId, "ExtMessages", true);
+                                SendToDMForVDM(true, String.Concat(AppDomain.CurrentDomain.BaseDirectory, "ExtMessages.xml"));
+                                Console.WriteLine("");
                             }
                         }
 
@@ -307,9 +308,9 @@ namespace RENNEZO
                         {
                             IsStopped = true;
                             StopRequest = true;
-                            capt_cancel();
-                            objXmlOpr.ACK_Request(SvrRequestId, "StopResponse");
-                            sendMsgToServer(true, String.Concat(AppDomain.CurrentDomain.BaseDirectory, "StopResponse"));
+                            StopAcquisationProcess();
+                            objXmlOpr.CreateDeviceResponse(SvrRequestId, "StopResponse");
+                            SendToDMForVDM(true, String.Concat(AppDomain.CurrentDomain.BaseDirectory, "StopResponse.xml"));
                             IsStartCapture = false;
                         }
 
@@ -338,11 +339,11 @@ namespace RENNEZO
                 // just parsed. A leftover file from an earlier command will also trigger a reply.
                 if (File.Exists(String.Concat(AppDomain.CurrentDomain.BaseDirectory, "ExtQualityRequest")))
                 {
-                    sendMsg(String.Concat(AppDomain.CurrentDomain.BaseDirectory, "ExtQualityResponse"));
+                    SendToDMForVDM(false, String.Concat(AppDomain.CurrentDomain.BaseDirectory, "ExtQualityResponse"));
                 }
                 if (File.Exists(String.Concat(AppDomain.CurrentDomain.BaseDirectory, "StopRequest")))
                 {
-                    sendMsg(String.Concat(AppDomain.CurrentDomain.BaseDirectory, "StopReponse"));
+                    SendToDMForVDM(false, String.Concat(AppDomain.CurrentDomain.BaseDirectory, "StopReponse"));
                 }
 
                 // At most one capture runs for each file. The loop breaks after the first queued
@@ -359,7 +360,7 @@ namespace RENNEZO
                         acqthr.Join();
                         if (File.Exists(String.Concat(AppDomain.CurrentDomain.BaseDirectory, "CaptureResponse")))
                         {
-                            sendMsg(String.Concat(AppDomain.CurrentDomain.BaseDirectory, "CaptureResponse"));
+                            SendToDMForVDM(false, String.Concat(AppDomain.CurrentDomain.BaseDirectory, "CaptureResponse"));
                         }
                         break;
                     }
@@ -373,11 +374,11 @@ namespace RENNEZO
                 // If the exception came from the constructor, XmlReader may still point to the
                 // previous reader or be null.
                 XmlReader.Close();
-                WriteErrorLog(DsrNumber, "Service1", "Listen_ReadXml", "ERROR", DateTime.Now.ToString(), ex.Message);
-                Logs.WriteLog("Error " + ex.Message);
+                logstocsv(DsrNumber, "Service1", "Listen_ReadXml", "ERROR", DateTime.Now.ToString(), ex.Message);
+                Logs.AddLog("Error " + ex.Message);
                 // Errors are logged, then recovery runs. The exception is not passed on, so the
                 // caller never sees the failure.
-                RecoverFromError();
+                ResetAfterError();
             }
         }
 
@@ -420,8 +421,8 @@ namespace RENNEZO
                     //message has successfully been received
 
                     msgrcvd = encoder.GetString(buffer, 0, bytesRead);
-                    Logs.XmlEvent(msgrcvd);
-                    temprcvd(false, msgrcvd);
+                    Logs.AddLog(msgrcvd);
+                    AddMsg(false, msgrcvd);
                     // Sleeping 100 ms after each chunk sets the pace at which chunks are handed
                     // on.
                     Thread.Sleep(100);
@@ -432,8 +433,8 @@ namespace RENNEZO
             }
             catch (Exception ex)
             {
-                WriteErrorLog(DsrNumber, "Service1", "Listen_ReadMsg", "ERROR", DateTime.Now.ToString(), ex.Message);
-                Logs.WriteLog("Error " + ex.Message);
+                logstocsv(DsrNumber, "Service1", "Listen_ReadMsg", "ERROR", DateTime.Now.ToString(), ex.Message);
+                Logs.AddLog("Error " + ex.Message);
             }
         }
     }

@@ -20,13 +20,13 @@ namespace RENNEZO
             string text;
             try
             {
-                string address = DatabaseAccess.getVDMDetails("IPADDRESS");
-                text = DatabaseAccess.getVDMDetails("ADMPORT");
+                string address = (string)IniRW.ReadSettingFromINI("VDM", "IPADDRESS");
+                text = (string)IniRW.ReadSettingFromINI("VDM", "ADMPORT");
                 // Convert.ToInt32 throws for a non-numeric setting and TcpListener throws for a
                 // port outside 0 to 65535; both end in the catch below.
                 Program.ServertcpListener = new TcpListener(IPAddress.Any, Convert.ToInt32(text));
                 Program.ServertcpListener.Start();
-                Program.Logs.writelog(Program.DsrNumber, "INSTALLATION", "Initialize the Device Event server", "Success", DateTime.Now.ToString(), "[" + address + "]/" + text);
+                Program.logstocsv(Program.DsrNumber, "INSTALLATION", "Initialize the Device Event server", "Success", DateTime.Now.ToString(), "[" + address + "]/" + text);
                 // Accepting clients runs on its own thread so this method returns as soon as the
                 // listener is started.
                 Program.ServerlistenThread = new Thread(new ThreadStart(Program.ListenForClients));
@@ -34,9 +34,9 @@ namespace RENNEZO
             }
             catch (Exception ex)
             {
-                Program.Logs.errorlog("Error while Initialize the Event server... " + Program.ADMExceptionHandling(ex));
-                Program.Logs.writelog(Program.DsrNumber, "INSTALLATION", "Initialize the Device Event server", "Fail", DateTime.Now.ToString(), Program.ADMExceptionHandling(ex));
-                Program.Logs.writelog("Program.cs:Error while Initialize the Event server... " + Program.ADMExceptionHandling(ex));
+                Program.Logs.AddErrorLog("Error while Initialize the Event server... " + Program.ADMExceptionHandling(ex));
+                Program.logstocsv(Program.DsrNumber, "INSTALLATION", "Initialize the Device Event server", "Fail", DateTime.Now.ToString(), Program.ADMExceptionHandling(ex));
+                Program.Logs.AddLog("Program.cs:Error while Initialize the Event server... " + Program.ADMExceptionHandling(ex));
             }
         }
 
@@ -50,23 +50,23 @@ namespace RENNEZO
             bool result;
             try
             {
-                string address = DatabaseAccess.getVDMDetails("IPADDRESS");
-                text = DatabaseAccess.getVDMDetails("ADMPORT");
+                string address = (string)IniRW.ReadSettingFromINI("VDM", "IPADDRESS");
+                text = (string)IniRW.ReadSettingFromINI("VDM", "VIDEOPORT");
                 // Unlike the event server, this binds only to the IPADDRESS value, so
                 // IPAddress.Parse throws if that setting is not a literal address.
                 Program.VideotcpListener = new TcpListener(IPAddress.Parse(address), Convert.ToInt32(text));
                 Program.VideotcpListener.Start();
                 Program.VideolistenThread = new Thread(new ThreadStart(Program.VideoListenForClients));
                 Program.VideolistenThread.Start();
-                Program.Logs.errorlog("Video Event server started...");
-                Program.Logs.writelog(Program.DsrNumber, "INSTALLATION", "Initialize the Video Event server", "Success", DateTime.Now.ToString(), "[" + address + "]/" + text);
+                Program.Logs.AddErrorLog("Video Event server started...");
+                Program.logstocsv(Program.DsrNumber, "INSTALLATION", "Initialize the Video Event server", "Success", DateTime.Now.ToString(), "[" + address + "]/" + text);
                 result = true;
             }
             catch (Exception ex)
             {
-                Program.Logs.errorlog("Error while Initialize the Video Event server... " + Program.ADMExceptionHandling(ex));
-                Program.Logs.writelog(Program.DsrNumber, "INSTALLATION", "Initialize the Video Event server", "Fail", DateTime.Now.ToString(), Program.ADMExceptionHandling(ex));
-                Program.Logs.writelog("Program.cs:Error while Initialize the Video Event server... " + Program.ADMExceptionHandling(ex));
+                Program.Logs.AddErrorLog("Error while Initialize the Video Event server... " + Program.ADMExceptionHandling(ex));
+                Program.logstocsv(Program.DsrNumber, "INSTALLATION", "Initialize the Video Event server", "Fail", DateTime.Now.ToString(), Program.ADMExceptionHandling(ex));
+                Program.Logs.AddLog("Program.cs:Error while Initialize the Video Event server... " + Program.ADMExceptionHandling(ex));
                 result = false;
             }
             return result;
@@ -83,12 +83,12 @@ namespace RENNEZO
                 // The SDK result is turned into text in m_errorMsg, but the log line records
                 // Success whatever the code was.
                 RealScanSDK.RS_GetErrString(Program.m_errorcode, ref Program.m_errorMsg);
-                Program.Logs.writelog(Program.DsrNumber, "COMMON", "Force Capture Stop", "Success", DateTime.Now.ToString(), "");
+                Program.logstocsv(Program.DsrNumber, "COMMON", "Force Capture Stop", "Success", DateTime.Now.ToString(), "");
             }
             catch (Exception e)
             {
-                Program.Logs.writelog(Program.DsrNumber, "COMMON", "Forece Capture Stop", "Fail", DateTime.Now.ToString(), Program.ADMExceptionHandling(e));
-                Program.Logs.writelog("Error while close the device (Stop Acquistion) handle... " + Program.ADMExceptionHandling(e));
+                Program.logstocsv(Program.DsrNumber, "COMMON", "Forece Capture Stop", "Fail", DateTime.Now.ToString(), Program.ADMExceptionHandling(e));
+                Program.Logs.AddLog("Error while close the device (Stop Acquistion) handle... " + Program.ADMExceptionHandling(e));
                 Application.Exit();
             }
         }
@@ -112,7 +112,7 @@ namespace RENNEZO
                     // read.
                     Thread.Sleep(100);
                     RealScanSDK.RS_GetErrString(Program.m_errorcode, ref Program.m_errorMsg);
-                    Program.Logs.writelog(Program.DsrNumber, "COMMON", "Force Image Capture", "Success", DateTime.Now.ToString(), "");
+                    Program.logstocsv(Program.DsrNumber, "COMMON", "Force Image Capture", "Success", DateTime.Now.ToString(), "");
                 }
                 else
                 {
@@ -144,8 +144,8 @@ namespace RENNEZO
             }
             catch (Exception e)
             {
-                Program.Logs.writelog(Program.DsrNumber, "COMMON", "Force Image Capture", "Fail", DateTime.Now.ToString(), Program.ADMExceptionHandling(e));
-                Program.Logs.writelog("Error while Get Force Capture... " + Program.ADMExceptionHandling(e));
+                Program.logstocsv(Program.DsrNumber, "COMMON", "Force Image Capture", "Fail", DateTime.Now.ToString(), Program.ADMExceptionHandling(e));
+                Program.Logs.AddLog("Error while Get Force Capture... " + Program.ADMExceptionHandling(e));
                 Application.Exit();
             }
         }

@@ -215,7 +215,7 @@ namespace RENNEZO
                     if (errorCode.ToString() == StringLookup.StringTable.GetString(62))
                     {
                         afterAutoCaptureC = captureProcess;
-                        l(afterAutoCaptureC, 0, imageData, imageWidth, imageHeight);
+                        afterAutoCaptureC(errorCode, imageData, imageWidth, imageHeight);
                     }
 
                     // This closes every device, not just deviceHandle, so any later capture must
@@ -228,7 +228,7 @@ namespace RENNEZO
 
                     // errorCode is always 0 on this path, so captureProcess takes its success
                     // branch.
-                    l(afterAutoCaptureC, errorCode, imageData, imageWidth, imageHeight);
+                    afterAutoCaptureC(errorCode, imageData, imageWidth, imageHeight);
 
                     xcount++;
                 }
@@ -294,7 +294,7 @@ namespace RENNEZO
             // managed memory the SDK cannot reuse.
             Marshal.Copy(imageData, frame, 0, imageWidth * imageHeight);
             RSRawAdvPreviewCallback rawAdvPreviewCallback = advPreviewCallbackInt;
-            m(rawAdvPreviewCallback, errorCode, frame, width, height, quality, status);
+            rawAdvPreviewCallback(errorCode, frame, width, height, quality, status);
             
         }
         #region DoCapture
@@ -323,7 +323,7 @@ namespace RENNEZO
             // the error is logged.
             RealScanSDK.RS_ExitAllDevices();
             System.Threading.Thread.Sleep(1000);
-            n(true, MethodBase.GetCurrentMethod().Name + StringLookup.StringTable.GetString(106));
+            Logs.AddLog(MethodBase.GetCurrentMethod().Name + StringLookup.StringTable.GetString(106));
             RealScanSDK.RS_GetErrString(m_result, ref m_errorMsg);
             Console.WriteLine(StringLookup.StringTable.GetString(162) + m_errorMsg);
         }
@@ -341,8 +341,8 @@ namespace RENNEZO
             if (captureResult != 0)
             {
                 RealScanSDK.RS_GetErrString(captureResult, ref m_errorMsg);
-                objXmlOpr.RemoveRequest(SvrRequestId);
-                n(true, MethodBase.GetCurrentMethod().Name + StringLookup.StringTable.GetString(462));
+                objXmlOpr.CreateRemovalRequest(SvrRequestId);
+                Logs.AddLog(MethodBase.GetCurrentMethod().Name + StringLookup.StringTable.GetString(462));
 
                 IsAquesionInProcess = false;
                 CaptureGlobals.AcquisitionEnded = true;
@@ -411,9 +411,9 @@ namespace RENNEZO
                 SendSample = false;
             }
 
-            CaptureGlobals.WriteStatus(DsrNumber, StringLookup.StringTable.GetString(196), StringLookup.StringTable.GetString(222), StringLookup.StringTable.GetString(240), DateTime.Now.ToString(), "");
+            logstocsv(DsrNumber, StringLookup.StringTable.GetString(196), StringLookup.StringTable.GetString(222), StringLookup.StringTable.GetString(240), DateTime.Now.ToString(), "");
             objXmlOpr.UpdateResponse(PendingRequestId, StringLookup.StringTable.GetString(310), false);
-            n(true, MethodBase.GetCurrentMethod().Name + StringLookup.StringTable.GetString(344));
+            Logs.AddLog(MethodBase.GetCurrentMethod().Name + StringLookup.StringTable.GetString(344));
             Console.WriteLine("capture Success");
 
             // Both flags are cleared last, after the response update, so anything waiting on

@@ -294,5 +294,58 @@ public void CreateConnectRequest(string RequestID, string apiVer, string vdmVer)
                 Program.Logs.AddErrorLog("Exception in xml CreateDeviceUserFeedbackEventRequest:" + ex.Message);
             }
         }
+        /// <summary>
+        /// Writes the capture's answer to CaptureResponse (no extension), which ReadXmlFromServer
+        /// sends once the capture is over.
+        /// </summary>
+        public void UpdateResponse(string RequestId, string ResponeseName, bool failed)
+        {
+            if (Program.check_License == false) return;
+            WriteUidrResponse("CaptureResponse", RequestId, ResponeseName, failed, "0");
+        }
+
+        public void WriteErrorResponse(string RequestId, string ErrorCode, bool failed)
+        {
+            if (Program.check_License == false) return;
+            WriteUidrResponse("ErrorResponse.xml", RequestId, "ErrorResponse", failed, ErrorCode);
+        }
+
+        public void WriteDeviceDetachedResponse(string RequestId)
+        {
+            if (Program.check_License == false) return;
+            WriteUidrResponse("DeviceStatus.xml", RequestId, "DEVICE_DETACHED", true, "0");
+        }
+
+        /// <summary>
+        /// Writes a UIDR Response as CreateDeviceResponse does, with Failed and FailureCode as
+        /// given; a Data element follows Return only when not failed.
+        /// </summary>
+        private void WriteUidrResponse(string FileName, string RequestId, string ResponeseName, bool failed, string FailureCode)
+        {
+            try
+            {
+                XmlTextWriter xmlWrite = new XmlTextWriter(AppDomain.CurrentDomain.BaseDirectory + FileName, null);
+                xmlWrite.WriteStartElement("UIDR");
+                xmlWrite.WriteStartElement("Response", "");
+                xmlWrite.WriteAttributeString("RequestID", RequestId);
+                xmlWrite.WriteAttributeString("Name", ResponeseName);
+                xmlWrite.WriteStartElement("Return");
+                xmlWrite.WriteAttributeString("Failed", failed ? "True" : "False");
+                xmlWrite.WriteAttributeString("FailureCode", FailureCode);
+                xmlWrite.WriteEndElement();
+                if (!failed)
+                {
+                    xmlWrite.WriteStartElement("Data");
+                    xmlWrite.WriteEndElement();
+                }
+                xmlWrite.WriteEndElement();
+                xmlWrite.WriteEndElement();
+                xmlWrite.Close();
+            }
+            catch (Exception ex)
+            {
+                Program.Logs.AddErrorLog("Exception in Xml " + FileName + ":" + ex.Message);
+            }
+        }
     }
 }

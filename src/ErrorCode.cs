@@ -1,0 +1,7 @@
+namespace RENNEZO
+{
+    public enum ErrorCode
+    {
+        ENCODE_SERVICE_EXCEPTION = 34
+    }
+}

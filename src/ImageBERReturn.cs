@@ -1,0 +1,9 @@
+namespace RENNEZO
+{
+    /// <summary>
+    /// Only fields of this type exist; nothing reads or builds it.
+    /// </summary>
+    public class ImageBERReturn
+    {
+    }
+}

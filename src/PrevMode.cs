@@ -1,0 +1,7 @@
+namespace RENNEZO
+{
+    public enum PrevMode
+    {
+        directDraw
+    }
+}

@@ -1,0 +1,29 @@
+// Stand-in for the string-hiding layer of the code (StringLookup.StringTable and
+// esEYKM5RFATvlUNoSg.RuntimeBootstrap). It decodes nothing: every hidden string is a placeholder
+// made from its index alone, the index's decimal text, the same on every call.
+namespace StringLookup
+{
+    public static class StringTable
+    {
+        public static string GetString(int index)
+        {
+            return index.ToString();
+        }
+
+        public static string e3u2EZYMB(int index)
+        {
+            return index.ToString();
+        }
+    }
+}
+
+namespace esEYKM5RFATvlUNoSg
+{
+    public static class RuntimeBootstrap
+    {
+        // The layer has nothing to prepare here.
+        public static void RUflJu3zE9NYS()
+        {
+        }
+    }
+}
