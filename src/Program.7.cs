@@ -430,6 +430,8 @@ namespace RENNEZO
                     CurrentXMLData = null;
 
                 } while (true);
+                // The DM has gone: closing the connection lets ConnectWithDM open a new one.
+                client.Close();
             }
             catch (Exception ex)
             {

@@ -12,7 +12,6 @@ namespace RENNEZO.Tests
     {
         public XmlWriterTests()
         {
-            Program.Logs = new ApplicationLogging();
             Program.check_License = true;
             foreach (string name in new[] { "CaptureResponse", "ErrorResponse.xml", "DeviceStatus.xml" })
             {
@@ -94,6 +93,12 @@ namespace RENNEZO.Tests
 
         [Fact]
         public void ApplicationLoggingAppendsAndStartsAnOversizedFileEmpty()
+        {
+            // Its writers stay open, so it runs in a domain that takes them with it.
+            TestSupport.Isolated(AppendAndTrim);
+        }
+
+        private static void AppendAndTrim()
         {
             string logs = Path.Combine(TestSupport.Base, "logs");
             Directory.CreateDirectory(logs);

@@ -8,6 +8,43 @@ using Xunit;
 
 namespace RENNEZO.Tests
 {
+    /// <summary>The DM stand-in, stubs/DigitalMadeira, run at a port; Output gathers what it prints.</summary>
+    internal class DmStandIn : IDisposable
+    {
+        private readonly System.Diagnostics.Process process;
+        private readonly System.Text.StringBuilder output = new System.Text.StringBuilder();
+
+        public DmStandIn(int port)
+        {
+            System.Diagnostics.ProcessStartInfo start = new System.Diagnostics.ProcessStartInfo(
+                Path.GetFullPath(Path.Combine(TestSupport.Base, "../../../../stubs/DigitalMadeira")), port.ToString());
+            start.UseShellExecute = false;
+            start.RedirectStandardInput = true;
+            start.RedirectStandardOutput = true;
+            process = System.Diagnostics.Process.Start(start);
+            process.OutputDataReceived += (sender, line) => { lock (output) output.AppendLine(line.Data); };
+            process.BeginOutputReadLine();
+            TestSupport.WaitFor(() => Output.Contains("-- listening"));
+        }
+
+        public string Output
+        {
+            get { lock (output) return output.ToString(); }
+        }
+
+        public void Send(string line)
+        {
+            process.StandardInput.WriteLine(line);
+            process.StandardInput.Flush();
+        }
+
+        public void Dispose()
+        {
+            process.Kill();
+            process.WaitForExit();
+        }
+    }
+
     internal static class TestSupport
     {
         public static string Base
@@ -42,6 +79,98 @@ namespace RENNEZO.Tests
         public static void Delete(string path)
         {
             if (File.Exists(path)) File.Delete(path);
+        }
+
+        /// <summary>
+        /// Runs a static test body in an AppDomain of its own, so that the service's statics and
+        /// threads start fresh and go with it. Its base directory ends in a separator, as a
+        /// Windows service's does.
+        /// </summary>
+        public static void Isolated(CrossAppDomainDelegate body)
+        {
+            AppDomainSetup setup = AppDomain.CurrentDomain.SetupInformation;
+            setup.ApplicationBase = Path.GetFullPath(Base).TrimEnd('/') + "/";
+            AppDomain domain = AppDomain.CreateDomain("service", null, setup);
+            try
+            {
+                domain.DoCallBack(new Runner { Body = body }.Run);
+            }
+            finally
+            {
+                AppDomain.Unload(domain);
+            }
+        }
+
+        /// <summary>Carries a failure out of the domain as text: xunit's exceptions do not cross.</summary>
+        [Serializable]
+        private class Runner
+        {
+            public CrossAppDomainDelegate Body;
+
+            public void Run()
+            {
+                try
+                {
+                    Body();
+                }
+                catch (Exception ex)
+                {
+                    throw new Exception(ex.ToString());
+                }
+            }
+        }
+
+        /// <summary>Creates what OnStart creates, without starting anything.</summary>
+        public static void Prepare()
+        {
+            Program.Logs = new ApplicationLogging();
+            Program.objXmlOpr = new xmlClintOpr();
+            Program.lstreqid = new System.Collections.Generic.List<string>();
+            Set("encoder", new System.Text.ASCIIEncoding());
+            foreach (string timer in new[] { "PollDM", "PollDevice", "PingT" })
+            {
+                Set(timer, new System.Timers.Timer());
+            }
+        }
+
+        /// <summary>Writes a scanner image: a PGM of ridges whose file name holds the serial.</summary>
+        public static string MakeScanner(string name)
+        {
+            string path = Path.Combine(Path.GetTempPath(), name);
+            using (FileStream file = File.Create(path))
+            {
+                byte[] header = System.Text.Encoding.ASCII.GetBytes("P5\n64 80\n255\n");
+                file.Write(header, 0, header.Length);
+                for (int i = 0; i < 64 * 80; i++)
+                {
+                    file.WriteByte((byte)(128 + 110 * Math.Sin(i % 64 / 2.0)));
+                }
+            }
+            Environment.SetEnvironmentVariable("REALSCAN_IMAGE", path);
+            return path;
+        }
+
+        public static bool Refuses(int port)
+        {
+            try
+            {
+                new System.Net.Sockets.TcpClient("127.0.0.1", port).Close();
+                return false;
+            }
+            catch (System.Net.Sockets.SocketException)
+            {
+                return true;
+            }
+        }
+
+        /// <summary>Waits up to fifteen seconds for a condition.</summary>
+        public static bool WaitFor(Func<bool> condition)
+        {
+            for (int i = 0; i < 300 && !condition(); i++)
+            {
+                System.Threading.Thread.Sleep(50);
+            }
+            return condition();
         }
     }
 }
