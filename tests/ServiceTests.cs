@@ -17,10 +17,6 @@ namespace RENNEZO.Tests
 
         private static void StartAndStop()
         {
-            foreach (string message in Directory.GetFiles(TestSupport.Base, "*.xml"))
-            {
-                File.Delete(message);
-            }
             using (DmStandIn dm = new DmStandIn(DmPort))
             {
                 TestSupport.MakeScanner("scanner4711.pgm");
@@ -84,30 +80,27 @@ namespace RENNEZO.Tests
         private static void DmConnection()
         {
             TestSupport.Prepare();
-            TcpListener dm = new TcpListener(IPAddress.Loopback, DmPort + 1);
-            dm.Start();
+            // The first DM port does not answer; the next one does.
+            DmPeer dm = new DmPeer(DmPort + 1);
 
             TestSupport.Call("ConnectWithDM");
 
             Assert.True(Program.IsConnectedToDM);
             Assert.True(Guid.TryParse(Program.RequestID, out Guid unused));
-            TcpClient service = dm.AcceptTcpClient();
-            NetworkStream stream = service.GetStream();
+            dm.Accept();
             byte[] hello = Encoding.ASCII.GetBytes("<DmHello/>");
-            stream.Write(hello, 0, hello.Length);
+            dm.Stream.Write(hello, 0, hello.Length);
             string log = Path.Combine(Path.GetDirectoryName(TestSupport.Base), "LORVONIX_LOG.LOG");
             Assert.True(TestSupport.WaitFor(() => File.Exists(log) && File.ReadAllText(log).Contains("<DmHello/>")));
 
             File.WriteAllText(TestSupport.Base + "probe.xml", "<Probe/>");
             Program.SendToDMForVDM(false, TestSupport.Base + "probe.xml");
-            byte[] buffer = new byte[64];
-            Assert.Equal("<Probe/>", Encoding.ASCII.GetString(buffer, 0, stream.Read(buffer, 0, buffer.Length)));
+            Assert.True(TestSupport.WaitFor(() => dm.Received == "<Probe/>"));
 
             // A DM that closes and comes back gets a new connection.
-            service.Close();
+            dm.Stream.Close();
             Program.IsConnectedToDM = false;
-            Assert.True(TestSupport.WaitFor(() => { TestSupport.Call("ConnectWithDM"); return dm.Pending(); }));
-            dm.Stop();
+            Assert.True(TestSupport.WaitFor(() => { TestSupport.Call("ConnectWithDM"); return dm.Listener.Pending(); }));
         }
 
         [Fact]
@@ -122,35 +115,21 @@ namespace RENNEZO.Tests
             Program.check_License = true;
             Program.IsDMRunning = true;
             string image = TestSupport.MakeScanner("scanner2024.pgm");
-            TcpListener dm = new TcpListener(IPAddress.Loopback, DmPort);
-            dm.Start();
+            DmPeer dm = new DmPeer(DmPort);
             Thread poll = new Thread(() => { while (true) TestSupport.Call("PollAttcahedDevice", null, null); });
             poll.IsBackground = true;
             poll.Start();
-            NetworkStream stream = dm.AcceptTcpClient().GetStream();
-            StringBuilder received = new StringBuilder();
-            Thread reader = new Thread(() =>
-            {
-                byte[] buffer = new byte[4096];
-                for (int n; (n = stream.Read(buffer, 0, buffer.Length)) > 0;)
-                {
-                    lock (received) received.Append(Encoding.ASCII.GetString(buffer, 0, n));
-                }
-            });
-            reader.IsBackground = true;
-            reader.Start();
-            Func<string, int> count = tag => { lock (received) return received.ToString().Split(new[] { tag }, StringSplitOptions.None).Length - 1; };
-
-            Assert.True(TestSupport.WaitFor(() => count("<ArrivalEvent") == 1));
+            dm.Accept();
+            Assert.True(TestSupport.WaitFor(() => dm.Count("<ArrivalEvent") == 1));
             Assert.Equal("RealScan2024", Program.DsrNumber);
-            Assert.Contains("<ArrivalEvent RequestID=\"" + Program.RequestID + "\" DeviceSerialNo=\"2024\">", received.ToString());
+            Assert.Contains("<ArrivalEvent RequestID=\"" + Program.RequestID + "\" DeviceSerialNo=\"2024\">", dm.Received);
 
             File.Delete(image);
-            Assert.True(TestSupport.WaitFor(() => count("<RemovalEvent") == 1));
+            Assert.True(TestSupport.WaitFor(() => dm.Count("<RemovalEvent") == 1));
             Assert.Equal(0, Program.CurrentAttachedDev);
 
             TestSupport.MakeScanner("scanner2024.pgm");
-            Assert.True(TestSupport.WaitFor(() => count("<ArrivalEvent") == 2));
+            Assert.True(TestSupport.WaitFor(() => dm.Count("<ArrivalEvent") == 2));
             TestSupport.Call("OnStopService");
         }
 

@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 using Xunit;
 
@@ -42,6 +43,66 @@ namespace RENNEZO.Tests
         {
             process.Kill();
             process.WaitForExit();
+        }
+    }
+
+    /// <summary>A DM played by the test: it listens at a port and gathers what the service sends.</summary>
+    internal class DmPeer
+    {
+        private readonly System.Net.Sockets.TcpListener listener;
+        private readonly System.Text.StringBuilder received = new System.Text.StringBuilder();
+        public System.Net.Sockets.NetworkStream Stream;
+
+        public DmPeer(int port)
+        {
+            listener = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, port);
+            listener.Start();
+        }
+
+        public DmPeer Accept()
+        {
+            Stream = listener.AcceptTcpClient().GetStream();
+            System.Threading.Thread reader = new System.Threading.Thread(() =>
+            {
+                byte[] buffer = new byte[4096];
+                try
+                {
+                    for (int n; (n = Stream.Read(buffer, 0, buffer.Length)) > 0;)
+                    {
+                        lock (received) received.Append(System.Text.Encoding.ASCII.GetString(buffer, 0, n));
+                    }
+                }
+                catch (IOException)
+                {
+                    // The domain is going.
+                }
+            });
+            reader.IsBackground = true;
+            reader.Start();
+            return this;
+        }
+
+        /// <summary>Connects the service to this DM through ConnectWithDM.</summary>
+        public static DmPeer Connected()
+        {
+            DmPeer dm = new DmPeer(50200);
+            TestSupport.Call("ConnectWithDM");
+            return dm.Accept();
+        }
+
+        public string Received
+        {
+            get { lock (received) return received.ToString(); }
+        }
+
+        public int Count(string text)
+        {
+            return Received.Split(new[] { text }, StringSplitOptions.None).Length - 1;
+        }
+
+        public System.Net.Sockets.TcpListener Listener
+        {
+            get { return listener; }
         }
     }
 
@@ -91,14 +152,17 @@ namespace RENNEZO.Tests
             AppDomainSetup setup = AppDomain.CurrentDomain.SetupInformation;
             setup.ApplicationBase = Path.GetFullPath(Base).TrimEnd('/') + "/";
             AppDomain domain = AppDomain.CreateDomain("service", null, setup);
-            try
+            // Message files left by an earlier test would be sent again.
+            foreach (string message in Directory.GetFiles(setup.ApplicationBase, "*.xml").Concat(new[] { setup.ApplicationBase + "CaptureResponse" }))
             {
-                domain.DoCallBack(new Runner { Body = body }.Run);
+                Delete(message);
             }
-            finally
-            {
-                AppDomain.Unload(domain);
-            }
+            // A failed body may leave the service's threads running: the domain then stays, as
+            // unloading it would abort them in the middle of their work.
+            domain.DoCallBack(new Runner { Body = body }.Run);
+            // Work the body set going (a queued message read, say) ends first.
+            System.Threading.Thread.Sleep(500);
+            AppDomain.Unload(domain);
         }
 
         /// <summary>Carries a failure out of the domain as text: xunit's exceptions do not cross.</summary>
@@ -127,6 +191,8 @@ namespace RENNEZO.Tests
             Program.objXmlOpr = new xmlClintOpr();
             Program.lstreqid = new System.Collections.Generic.List<string>();
             Set("encoder", new System.Text.ASCIIEncoding());
+            Program.advPreviewCallback = (RealScan.RSAdvPreviewCallback)Delegate.CreateDelegate(typeof(RealScan.RSAdvPreviewCallback), typeof(Program), "advPreviewDataCallback");
+            Program.rawCaptureCallback = (RealScan.CaptureDataCallback)Delegate.CreateDelegate(typeof(RealScan.CaptureDataCallback), typeof(Program), "captureDataCallback");
             foreach (string timer in new[] { "PollDM", "PollDevice", "PingT" })
             {
                 Set(timer, new System.Timers.Timer());
@@ -147,6 +213,15 @@ namespace RENNEZO.Tests
                 }
             }
             Environment.SetEnvironmentVariable("REALSCAN_IMAGE", path);
+            return path;
+        }
+
+        /// <summary>Attaches a scanner and opens it, as a polling pass does.</summary>
+        public static string OpenScanner(string name)
+        {
+            string path = MakeScanner(name);
+            Assert.True((bool)Call("FindAttachedDeviecs"));
+            Assert.Equal(0, Call("InitialiseDevice"));
             return path;
         }
 
