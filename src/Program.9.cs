@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
+using System.Runtime.CompilerServices;
 using System.Runtime.InteropServices;
 using System.ServiceProcess;
 using System.Threading;
@@ -79,8 +80,9 @@ namespace RENNEZO
 
         /// <summary>
         /// Starts each server whose started flag is clear; PollAttcahedDevice clears the flags
-        /// when the DM stops.
+        /// when the DM stops. Two polling threads call it, hence one at a time.
         /// </summary>
+        [MethodImpl(MethodImplOptions.Synchronized)]
         private static void CheckDeviceManager()
         {
             if (!IsMainServerStarted)
@@ -136,7 +138,7 @@ namespace RENNEZO
 
         /// <summary>
         /// Accepts one client at a time and writes LastFrame to it each time SendVideo (video) or
-        /// SendSample (sample) is set, then clears the flag. Ends when the listener is stopped.
+        /// SendSample (sample) is set, then clears the flag. Ends when the server is closed.
         /// </summary>
         private static void ServeLastFrame(TcpListener listener, bool video)
         {
@@ -158,7 +160,8 @@ namespace RENNEZO
                     }
                     try
                     {
-                        while (true)
+                        // The stop closes the client's stream, which ends this loop.
+                        while (tcpClient.Connected)
                         {
                             if (video ? SendVideo : SendSample)
                             {

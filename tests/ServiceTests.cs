@@ -30,11 +30,18 @@ namespace RENNEZO.Tests
                 Assert.True(TestSupport.WaitFor(() => Program.DsrNumber == "RealScan4711"));
                 Assert.True(TestSupport.WaitFor(() => ((System.Timers.Timer)TestSupport.Get("PingT")).Interval == 15000));
                 Assert.Contains(",PingDM,Connected,", File.ReadAllText(Path.Combine(TestSupport.Base, "Output", "Logs", "Devicelog.csv")));
-                Assert.False(TestSupport.Refuses(EventPort));
+                new TcpClient("127.0.0.1", EventPort);
+                new TcpClient("127.0.0.1", 50211);
+                new TcpClient("127.0.0.1", 50212);
+                Assert.True(TestSupport.WaitFor(() => Program.VideoclientStream != null && Program.SampleclientStream != null));
 
                 typeof(ServiceBase).GetMethod("OnStop", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(service, null);
                 Assert.True(TestSupport.WaitFor(() => dm.Output.Contains("-- service disconnected")));
                 Assert.True(TestSupport.Refuses(EventPort));
+                // The servers' threads end, so that the process can.
+                Assert.True(((Thread)TestSupport.Get("ServerlistenThread")).Join(5000));
+                Assert.True(Program.VideolistenThread.Join(5000));
+                Assert.True(Program.SamplelistenThread.Join(5000));
                 // Without the licence no XML message reaches the DM.
                 Assert.DoesNotContain("<", dm.Output);
             }
