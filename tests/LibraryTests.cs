@@ -75,7 +75,6 @@ namespace RENNEZO.Tests
         [Fact]
         public void LogstocsvAppendsARowAndMovesAFullLogAside()
         {
-            Directory.CreateDirectory(LogDir);
             string log = Path.Combine(LogDir, "Devicelog.csv");
             string old = Path.Combine(LogDir, "Devicelog_old.csv");
             TestSupport.Delete(log);
