@@ -92,7 +92,14 @@ namespace RENNEZO
 				// is not written.
 				if (this.ErrorWriter == null)
 				{
-					this.ErrorWriter = new StreamWriter(AppDomain.CurrentDomain.BaseDirectory + "\\logs\\error.log", true);
+					try
+					{
+						this.ErrorWriter = new StreamWriter(AppDomain.CurrentDomain.BaseDirectory + "\\logs\\error.log", true);
+					}
+					catch (Exception)
+					{
+						// The file still cannot be opened; a later call tries again.
+					}
 				}
 			}
 		}
@@ -114,7 +121,14 @@ namespace RENNEZO
 			{
 				if (this.LogWriter == null)
 				{
-					this.LogWriter = new StreamWriter(AppDomain.CurrentDomain.BaseDirectory + "\\logs\\log.log", true);
+					try
+					{
+						this.LogWriter = new StreamWriter(AppDomain.CurrentDomain.BaseDirectory + "\\logs\\log.log", true);
+					}
+					catch (Exception)
+					{
+						// The file still cannot be opened; a later call tries again.
+					}
 				}
 			}
 		}

@@ -488,6 +488,9 @@ namespace RENNEZO
                 // The right edge is taken from the rounded width, so only ClSizeX columns per row
                 // are read. For example, ClPosX = 20 and ClSizeX = 100 give columns 20 to 119.
                 SrcIdxPlusRightX = ClPosX + ClSizeX - 1;
+                // Each row starts at its own place in the output, so a row cut short at the frame
+                // edge leaves its missing columns zero and the rows stay aligned.
+                i = (j - ClPosY) * ClSizeX;
                 for (k = ClPosX; k <= SrcIdxPlusRightX; k++)
                 {
                     // Columns at or past the frame width stop only the current row. The next row
@@ -505,8 +508,6 @@ namespace RENNEZO
                     // ClPosX or ClPosY values are not checked here, so they produce negative
                     // indices.
                     locPtr[i] = ((Byte[])FramePtr)[SrcIdx];
-                    // i runs on across rows and is never reset, so the output is packed row after
-                    // row in the same order as the source.
                     i++;
                 }
             }

@@ -27,10 +27,11 @@ namespace RENNEZO
             // Without a license the method returns without writing a file and without logging
             // anything.
             if (Program.check_License == false) return;
+            XmlTextWriter xmlWrite = null;
             try
             {
                 //creation  
-                XmlTextWriter xmlWrite = new XmlTextWriter(AppDomain.CurrentDomain.BaseDirectory + @"arrival.xml", Encoding.UTF8);
+                xmlWrite = new XmlTextWriter(AppDomain.CurrentDomain.BaseDirectory + @"arrival.xml", Encoding.UTF8);
                 // No WriteStartDocument is called, so the file has no XML declaration and starts
                 // directly with the root element.
                 xmlWrite.WriteStartElement("ArrivalEvent");
@@ -62,6 +63,10 @@ namespace RENNEZO
             {
                 // Only the message is logged, so the stack trace and the exception type are lost.
                 Program.Logs.AddErrorLog("Exception in Xml CreateArrivalRequest:" + ex.Message);
+                if (xmlWrite != null)
+                {
+                    xmlWrite.Close();
+                }
             }
         }
     
@@ -72,9 +77,10 @@ namespace RENNEZO
 public void CreateConnectRequest(string RequestID, string apiVer, string vdmVer)
         {
             if (Program.check_License == false) return;
+            XmlTextWriter xmlWrite = null;
             try
             {
-                XmlTextWriter xmlWrite = new XmlTextWriter(AppDomain.CurrentDomain.BaseDirectory + "connect.xml", Encoding.UTF8);
+                xmlWrite = new XmlTextWriter(AppDomain.CurrentDomain.BaseDirectory + "connect.xml", Encoding.UTF8);
                 xmlWrite.WriteStartElement("ConnectRequest");
                 xmlWrite.WriteAttributeString("RequestID", RequestID);
                 xmlWrite.WriteStartElement("ClientVersion");
@@ -87,16 +93,21 @@ public void CreateConnectRequest(string RequestID, string apiVer, string vdmVer)
             catch (Exception ex)
             {
                 Program.Logs.AddErrorLog("Exception in Xml CreateConnectRequest:" + ex.Message);
+                if (xmlWrite != null)
+                {
+                    xmlWrite.Close();
+                }
             }
         }
         public void CreateDeviceManagerCommandResponse(string RequestID, string ResponeseName)
         {
             if (Program.check_License == false) return;
+            XmlTextWriter xmlWrite = null;
             try
             {
                 // A null encoding makes the writer emit UTF-8. The file name comes straight from
                 // ResponeseName, so a second result with the same name replaces the earlier file.
-                XmlTextWriter xmlWrite = new XmlTextWriter(AppDomain.CurrentDomain.BaseDirectory + ResponeseName + ".xml", null);
+                xmlWrite = new XmlTextWriter(AppDomain.CurrentDomain.BaseDirectory + ResponeseName + ".xml", null);
                 //creation  
                 xmlWrite.WriteStartElement("DeviceManagerCommandResult");
                 xmlWrite.WriteAttributeString("RequestID", RequestID);
@@ -106,6 +117,10 @@ public void CreateConnectRequest(string RequestID, string apiVer, string vdmVer)
             catch (Exception ex)
             {
                 Program.Logs.AddErrorLog("Exception in Xml CreateDeviceManagerCommandResponse:" + ex.Message);
+                if (xmlWrite != null)
+                {
+                    xmlWrite.Close();
+                }
             }
         }
         /// <summary>
@@ -115,7 +130,7 @@ public void CreateConnectRequest(string RequestID, string apiVer, string vdmVer)
         public void CreateDeviceResponse(string RequestId, string ResponeseName)
         {
             string path;
-            XmlTextWriter xmlWrite;
+            XmlTextWriter xmlWrite = null;
             bool failed;
 
             if (Program.check_License == false) return;
@@ -165,6 +180,10 @@ public void CreateConnectRequest(string RequestID, string apiVer, string vdmVer)
             catch (Exception ex)
             {
                 Program.Logs.AddErrorLog("Exception in CreateDeviceResponse:" + ex.Message);
+                if (xmlWrite != null)
+                {
+                    xmlWrite.Close();
+                }
             }
         }
         /// <summary>
@@ -174,7 +193,7 @@ public void CreateConnectRequest(string RequestID, string apiVer, string vdmVer)
         public void CreateDeviceEventRequest(string RequestId, string RequestName, bool failed)
         {
             string path;
-            XmlTextWriter xmlWrite;
+            XmlTextWriter xmlWrite = null;
 
             if (Program.check_License == false) return;
             try
@@ -210,6 +229,10 @@ public void CreateConnectRequest(string RequestID, string apiVer, string vdmVer)
             catch (Exception ex)
             {
                 Program.Logs.AddErrorLog("Exception in DeviceEventRequest:" + ex.Message);
+                if (xmlWrite != null)
+                {
+                    xmlWrite.Close();
+                }
             }
         }
         /// <summary>
@@ -218,7 +241,7 @@ public void CreateConnectRequest(string RequestID, string apiVer, string vdmVer)
         public void CreateRemovalRequest(string RequestId)
         {
             string path;
-            XmlTextWriter xmlWrite;
+            XmlTextWriter xmlWrite = null;
 
             if (Program.check_License == false) return;
             try
@@ -244,6 +267,10 @@ public void CreateConnectRequest(string RequestID, string apiVer, string vdmVer)
             catch (Exception ex)
             {
                 Program.Logs.AddErrorLog("Exception in CreateRemovalRequest:" + ex.Message);
+                if (xmlWrite != null)
+                {
+                    xmlWrite.Close();
+                }
             }
         }
         /// <summary>
@@ -253,9 +280,10 @@ public void CreateConnectRequest(string RequestID, string apiVer, string vdmVer)
         public void DeviceUserFeedbackEventRequest(string RequestID)
         {
             if (Program.check_License == false) return;
+            XmlTextWriter xmlWrite = null;
             try
             {
-                XmlTextWriter xmlWrite = new XmlTextWriter(AppDomain.CurrentDomain.BaseDirectory + "userfb.xml", Encoding.UTF8);
+                xmlWrite = new XmlTextWriter(AppDomain.CurrentDomain.BaseDirectory + "userfb.xml", Encoding.UTF8);
                 //creation  
                 xmlWrite.WriteStartElement("UserFeedbackEvent");
                 xmlWrite.WriteAttributeString("RequestID", RequestID);
@@ -292,6 +320,10 @@ public void CreateConnectRequest(string RequestID, string apiVer, string vdmVer)
             catch (Exception ex)
             {
                 Program.Logs.AddErrorLog("Exception in xml CreateDeviceUserFeedbackEventRequest:" + ex.Message);
+                if (xmlWrite != null)
+                {
+                    xmlWrite.Close();
+                }
             }
         }
         /// <summary>
@@ -322,9 +354,10 @@ public void CreateConnectRequest(string RequestID, string apiVer, string vdmVer)
         /// </summary>
         private void WriteUidrResponse(string FileName, string RequestId, string ResponeseName, bool failed, string FailureCode)
         {
+            XmlTextWriter xmlWrite = null;
             try
             {
-                XmlTextWriter xmlWrite = new XmlTextWriter(AppDomain.CurrentDomain.BaseDirectory + FileName, null);
+                xmlWrite = new XmlTextWriter(AppDomain.CurrentDomain.BaseDirectory + FileName, null);
                 xmlWrite.WriteStartElement("UIDR");
                 xmlWrite.WriteStartElement("Response", "");
                 xmlWrite.WriteAttributeString("RequestID", RequestId);
@@ -345,6 +378,10 @@ public void CreateConnectRequest(string RequestID, string apiVer, string vdmVer)
             catch (Exception ex)
             {
                 Program.Logs.AddErrorLog("Exception in Xml " + FileName + ":" + ex.Message);
+                if (xmlWrite != null)
+                {
+                    xmlWrite.Close();
+                }
             }
         }
     }

@@ -97,6 +97,31 @@ namespace RENNEZO.Tests
             TestSupport.Isolated(AppendAndTrim);
         }
 
+        [Fact]
+        public void AnEntryThatCannotBeWrittenIsDropped()
+        {
+            // Folders in the place of the two files: the writers can be neither made nor opened.
+            string[] files = { Path.Combine(TestSupport.Base, "logs", "error.log"), Path.Combine(TestSupport.Base, "logs", "log.log") };
+            foreach (string file in files)
+            {
+                TestSupport.Delete(file);
+                Directory.CreateDirectory(file);
+            }
+            try
+            {
+                ApplicationLogging logging = new ApplicationLogging();
+                logging.AddErrorLog("an error");
+                logging.AddLog("an entry");
+            }
+            finally
+            {
+                foreach (string file in files)
+                {
+                    Directory.Delete(file);
+                }
+            }
+        }
+
         private static void AppendAndTrim()
         {
             string logs = Path.Combine(TestSupport.Base, "logs");
@@ -160,9 +185,8 @@ namespace RENNEZO.Tests
             // A width of 6 becomes 4: columns 1 to 4 of rows 2 and 3.
             Assert.Equal(new byte[] { 21, 22, 23, 24, 31, 32, 33, 34 }, GBMSAPI_Util.CutImage(frame, 10, 6, 1, 2, 6, 2));
 
-            // Past the right edge each row is cut short and the rows pack together; past the
-            // bottom edge the rest stays zero.
-            Assert.Equal(new byte[] { 48, 49, 58, 59, 0, 0, 0, 0, 0, 0, 0, 0 }, GBMSAPI_Util.CutImage(frame, 10, 6, 8, 4, 4, 3));
+            // Past the right or the bottom edge the rows keep their place and the rest stays zero.
+            Assert.Equal(new byte[] { 48, 49, 0, 0, 58, 59, 0, 0, 0, 0, 0, 0 }, GBMSAPI_Util.CutImage(frame, 10, 6, 8, 4, 4, 3));
         }
 
         [Theory]
