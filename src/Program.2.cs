@@ -25,7 +25,7 @@ namespace RENNEZO
         /// file, others to StartResponse.xml (Server true) or LORVONIX_LOG.LOG (Server false). When
         /// a file path is produced, it is handed to ReadXmlFromServer on the thread pool.
         /// </summary>
-        [MethodImpl(MethodImplOptions.NoInlining)]
+        [MethodImpl(MethodImplOptions.NoInlining | MethodImplOptions.Synchronized)]
         public static void AddMsg(bool Server, string Xmlmessage)
         {
             try
@@ -131,6 +131,9 @@ namespace RENNEZO
             Thread thread;
             try
             {
+                // Snapshots the request id so a later SvrRequestId change cannot alter which
+                // request the capture, or an error on the way to it, answers.
+                PendingRequestId = SvrRequestId;
                 Init();
                 // With AutoCapture the SDK pushes frames to rawCaptureCallback; otherwise the
                 // callback is cleared.
@@ -157,9 +160,6 @@ namespace RENNEZO
                 {
                     RealScan.RealScanSDK.RS_GetErrString(m_result, ref m_errorMsg);
                 }
-                // Snapshots the request id so a later SvrRequestId change cannot alter which
-                // request the capture answers.
-                PendingRequestId = SvrRequestId;
                 // Capture runs on its own thread, so this method returns before capture finishes.
                 thread = new Thread(new ThreadStart(DoautoCapture));
                 thread.Start();
@@ -182,7 +182,7 @@ namespace RENNEZO
 
         /// <summary>
         /// Timer callback. The timer is stopped during the scan so ticks cannot overlap, then
-        /// started again at the end; after an exception it is not restarted.
+        /// started again at the end, after an exception too.
         /// </summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
         private static void CheckDMState(object source, object e)
@@ -229,6 +229,7 @@ namespace RENNEZO
             {
                 logstocsv(DsrNumber, INFO, "CheckDMState", "Error", DateTime.Now.ToString(), ex.Message);
                 Logs.AddLog("CheckDMState Exception " + ex.Message);
+                PollDM.Start();
             }
         }
         /// <summary>

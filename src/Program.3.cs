@@ -89,12 +89,13 @@ namespace RENNEZO
 
         public static void CopyRawImageIntoBitmap(byte[] RawImage, ref Bitmap bmpImage)
         {
+            System.Drawing.Imaging.BitmapData bmpData = null;
             try
             {
                 Rectangle rect = new Rectangle(0, 0, bmpImage.Width, bmpImage.Height);
                 // The bitmap must already be 8bpp indexed with the raw image's dimensions, because
                 // the lock requests Format8bppIndexed and the copy assumes one byte per pixel.
-                System.Drawing.Imaging.BitmapData bmpData = (BitmapData)bmpImage.LockBits(rect,
+                bmpData = (BitmapData)bmpImage.LockBits(rect,
                                                ImageLockMode.WriteOnly, PixelFormat.Format8bppIndexed);
 
                 #region "Copy Image byte[] to Bitmap object on the stride gaps "
@@ -123,13 +124,18 @@ namespace RENNEZO
                     System.Runtime.InteropServices.Marshal.Copy(RawImage, 0, bmpData.Scan0, bmpImage.Width * bmpImage.Height);
                 }
                 #endregion
-                // If a copy throws, this unlock is skipped and the bitmap stays locked; the catch
-                // only shows a message box.
-                bmpImage.UnlockBits(bmpData);
             }
             catch (Exception ex)
             {
                 MessageBox.Show(ex.ToString() + StringLookup.StringTable.GetString(4468), StringLookup.StringTable.GetString(4524), MessageBoxButtons.OK, MessageBoxIcon.Error);
+            }
+            finally
+            {
+                // The bitmap is unlocked even when a copy throws.
+                if (bmpData != null)
+                {
+                    bmpImage.UnlockBits(bmpData);
+                }
             }
         }
 

@@ -131,9 +131,9 @@ namespace RENNEZO
 
                     try
                     {
-                        // This reads the shared ServerclientStream, which each new connection
-                        // replaces, not the client passed in to this thread.
-                        numberOfBytesRead = ServerclientStream.Read(data, 0, 4096);
+                        // Each thread reads the client passed in to it, not the shared
+                        // ServerclientStream, which each new connection replaces.
+                        numberOfBytesRead = ((System.Net.Sockets.TcpClient)client).GetStream().Read(data, 0, 4096);
                     }
                     catch (Exception exception)
                     {
@@ -166,6 +166,11 @@ namespace RENNEZO
                 logstocsv(DsrNumber, "HandleClientComm Error", "1", "", DateTime.Now.ToString(), exception.Message);
 
                 Logs.AddLog("HandleClientComm Error : " + exception.Message);
+            }
+            finally
+            {
+                // The connection is over: its socket is released.
+                ((System.Net.Sockets.TcpClient)client).Close();
             }
         }
 
@@ -229,7 +234,7 @@ namespace RENNEZO
                 }
 
                 // A failed callback registration is only written to the console. Opening still
-                // counts as successful, and the method returns this result.
+                // counts as successful, and the method returns 0.
                 result = RealScan.RealScanSDK.RS_RegisterAdvPreviewCallback(deviceHandle, advPreviewCallback);
                 if (result != 0)
                 {
@@ -251,7 +256,7 @@ namespace RENNEZO
 
                 logstocsv(DsrNumber, "Scanner Connection Successful", "0", "1",  DateTime.Now.ToString(), "Device Serial No " + DsrNumber);
 
-                output = result;
+                output = 0;
                 return output;
             }
             catch (Exception exception)

@@ -25,7 +25,7 @@ namespace RENNEZO
 {
     public partial class Program : ServiceBase
     {
-        [MethodImpl(MethodImplOptions.NoInlining)]
+        [MethodImpl(MethodImplOptions.NoInlining | MethodImplOptions.Synchronized)]
         public static void logstocsv(string device_srno, string op_id, string op_result, string Op_Feedback, string datetime, string extrainfo)
         {
             try
@@ -42,8 +42,7 @@ namespace RENNEZO
                 FileInfo FI;
 
                 // The folder size is scanned only once every 26 calls, so the cost of listing the
-                // directory is not paid on every write; logscount is shared and updated without a
-                // lock.
+                // directory is not paid on every write; one call runs at a time.
                 if (logscount > 25)
                 {
                     string[] fileentries = Directory.GetFiles(AppDomain.CurrentDomain.BaseDirectory + @"\Output\Logs", "*.csv");
@@ -90,12 +89,14 @@ namespace RENNEZO
 
                 string newLine = string.Join(",", fieldsToSave);
 
-                // The writer is opened in append mode and closed on every call; if a write throws,
-                // the handle stays open until the writer is finalized.
-                file = new StreamWriter(logpath, true);
-                file.WriteLine(newLine);
-                file.Flush();
-                file.Close();
+                // The writer is opened in append mode and closed on every call, also when a write
+                // throws.
+                using (file = new StreamWriter(logpath, true))
+                {
+                    file.WriteLine(newLine);
+                    file.Flush();
+                    file.Close();
+                }
             }
             catch (Exception ex)
             {

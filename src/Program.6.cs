@@ -21,7 +21,7 @@ namespace RENNEZO
             try
             {
                 // Stop the timer for the length of this pass so a slow pass cannot overlap the
-                // next tick. Each normal exit starts it again.
+                // next tick. Each exit starts it again, a failed pass's too.
                 PollDevice.Stop();
 
                 // With the device manager not running, drop the connection flag, close all three
@@ -105,6 +105,7 @@ namespace RENNEZO
             {
                 logstocsv(DsrNumber, StringTable.GetString(9354), StringTable.GetString(9394), "", DateTime.Now.ToString(), ex.Message);
                 Logs.AddLog(StringTable.GetString(9406) + ex.Message);
+                PollDevice.Start();
             }
         }
         #endregion

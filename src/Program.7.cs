@@ -24,14 +24,18 @@ namespace RENNEZO
             // does a capture thread start after the pass.
             bool acqreq = false;
             Thread acqthr;
+            // Each call has a reader and an attribute index of its own, as messages can be read
+            // at the same time.
+            XmlTextReader XmlReader = null;
+            int CurrentIndex;
 
             try
             {
                 String strVT = path.ToString();
 
-                // The argument is used as a path or URI for the reader. It is not raw XML text.
-                // Any object whose ToString gives a readable location will do.
-                XmlReader = new XmlTextReader(strVT);
+                // The argument is the path of the file, not raw XML text. The file is read at
+                // once, so that the next message can be written to it while this one is handled.
+                XmlReader = new XmlTextReader(new StringReader(File.ReadAllText(strVT)));
                 // With no resolver, external entities and DTDs named in the file are not fetched
                 // while it is read.
                 XmlReader.XmlResolver = null;
@@ -92,10 +96,8 @@ namespace RENNEZO
                             MissingObjectCount = 0;
                             if (XmlReader.HasAttributes)
                             {
-                                // CurrentIndex is a shared field, not a local. The
-                                // ExtQualityRequest branch drives its own loop with the same
-                                // field, so both loops rely on running one after the other on this
-                                // thread.
+                                // CurrentIndex is this call's own, so a message read at the same
+                                // time cannot move this loop on.
                                 for (CurrentIndex = 0; CurrentIndex < XmlReader.AttributeCount; CurrentIndex++)
                                 {
                                     XmlReader.MoveToAttribute(CurrentIndex);
@@ -138,6 +140,7 @@ namespace RENNEZO
                                         }
                                         else if (XmlReader.Value.ToString() == "LeftThumb")
                                         {
+                                            SetDeviceMode(2);
                                             ObjectToScan = 6;
                                         }
                                         else if (XmlReader.Value.ToString() == "RightThumb") // 2
@@ -227,8 +230,6 @@ namespace RENNEZO
                                 for (int i = 0; i < XmlReader.AttributeCount; i++)
                                 {
                                     XmlReader.MoveToAttribute(i);
-                                    // This list stops at code 10. Names for codes 11 to 14, which
-                                    // CaptureRequest accepts, are not stored here.
                                     if (XmlReader.Name.CompareTo("id") == 0)
                                     {
                                         if (XmlReader.Value.ToString() == "EyeLeft")
@@ -270,6 +271,22 @@ namespace RENNEZO
                                         else if (XmlReader.Value.ToString() == "Indexknuckle_LittleLeft")
                                         {
                                             MissingObject[MissingObjectCount] = 10;
+                                        }
+                                        else if (XmlReader.Value.ToString() == "IndexIndexRight")
+                                        {
+                                            MissingObject[MissingObjectCount] = 11;
+                                        }
+                                        else if (XmlReader.Value.ToString() == "index_LittleRight")
+                                        {
+                                            MissingObject[MissingObjectCount] = 12;
+                                        }
+                                        else if (XmlReader.Value.ToString() == "Indexknuckle_LittleRight")
+                                        {
+                                            MissingObject[MissingObjectCount] = 13;
+                                        }
+                                        else if (XmlReader.Value.ToString() == "FinalRound")
+                                        {
+                                            MissingObject[MissingObjectCount] = 14;
                                         }
                                     }
                                 }
@@ -343,7 +360,7 @@ namespace RENNEZO
                 }
                 if (File.Exists(String.Concat(AppDomain.CurrentDomain.BaseDirectory, "StopRequest")))
                 {
-                    SendToDMForVDM(false, String.Concat(AppDomain.CurrentDomain.BaseDirectory, "StopReponse"));
+                    SendToDMForVDM(false, String.Concat(AppDomain.CurrentDomain.BaseDirectory, "StopResponse"));
                 }
 
                 // At most one capture runs for each file. The loop breaks after the first queued
@@ -371,9 +388,11 @@ namespace RENNEZO
             }
             catch (Exception ex)
             {
-                // If the exception came from the constructor, XmlReader may still point to the
-                // previous reader or be null.
-                XmlReader.Close();
+                // If the exception came before the reader was made, there is none to close.
+                if (XmlReader != null)
+                {
+                    XmlReader.Close();
+                }
                 logstocsv(DsrNumber, "Service1", "Listen_ReadXml", "ERROR", DateTime.Now.ToString(), ex.Message);
                 Logs.AddLog("Error " + ex.Message);
                 // Errors are logged, then recovery runs. The exception is not passed on, so the

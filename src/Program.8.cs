@@ -80,10 +80,10 @@ namespace RENNEZO
             try
             {
                 Program.m_errorcode = RealScanSDK.RS_AbortCapture(Program.deviceHandle);
-                // The SDK result is turned into text in m_errorMsg, but the log line records
-                // Success whatever the code was.
+                // The SDK result is turned into text in m_errorMsg, and the log line records
+                // Success or Fail from the code.
                 RealScanSDK.RS_GetErrString(Program.m_errorcode, ref Program.m_errorMsg);
-                Program.logstocsv(Program.DsrNumber, "COMMON", "Force Capture Stop", "Success", DateTime.Now.ToString(), "");
+                Program.logstocsv(Program.DsrNumber, "COMMON", "Force Capture Stop", Program.m_errorcode == 0 ? "Success" : "Fail", DateTime.Now.ToString(), "");
             }
             catch (Exception e)
             {
@@ -111,7 +111,7 @@ namespace RENNEZO
                     // A short pause of 100 ms follows a successful take before the message is
                     // read.
                     Thread.Sleep(100);
-                    RealScanSDK.RS_GetErrString(Program.m_errorcode, ref Program.m_errorMsg);
+                    RealScanSDK.RS_GetErrString(Program.m_result, ref Program.m_errorMsg);
                     Program.logstocsv(Program.DsrNumber, "COMMON", "Force Image Capture", "Success", DateTime.Now.ToString(), "");
                 }
                 else

@@ -51,7 +51,6 @@ namespace RENNEZO
         public static string AutoCap;
         private static bool m_advancedContrast;
         public static bool IsArrivalSent = false;
-        private static XmlTextReader XmlReader;
         private static StreamReader FileReader;
         private static StreamWriter FileWriter;
         public static byte[] LastFrame = null;

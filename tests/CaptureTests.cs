@@ -86,13 +86,13 @@ namespace RENNEZO.Tests
             Program.IsStartCapture = true;
             Program.isstreamingon = 1;
 
-            Program.AddMsg(false, "<UIDR><MissingObject id=\"EyeRight\"/><MissingObject id=\"NoSuchId\"/><MissingObject id=\"LeftThumb\"/><ExtQualityRequest id=\"q-9\"/></UIDR>");
+            Program.AddMsg(false, "<UIDR><MissingObject id=\"EyeRight\"/><MissingObject id=\"NoSuchId\"/><MissingObject id=\"LeftThumb\"/><MissingObject id=\"FinalRound\"/><ExtQualityRequest id=\"q-9\"/></UIDR>");
 
             Assert.True(TestSupport.WaitFor(() => Program.responceid == "q-9"));
             Assert.False(Program.IsStartCapture);
             Assert.Equal(0, Program.isstreamingon);
-            Assert.Equal(3u, Program.MissingObjectCount);
-            Assert.Equal(new uint[] { 2, 0, 6 }, Program.MissingObject.Take(3));
+            Assert.Equal(4u, Program.MissingObjectCount);
+            Assert.Equal(new uint[] { 2, 0, 6, 14 }, Program.MissingObject.Take(4));
         }
 
         [Fact]
@@ -138,8 +138,14 @@ namespace RENNEZO.Tests
             string image = TestSupport.OpenScanner("scanner5150.pgm");
 
             Program.AddMsg(false, CaptureRight);
+            // Commands from the event client and from the DM while the request is still read.
+            Thread.Sleep(300);
+            Program.AddMsg(true, "<UIDR><ExtQualityRequest id=\"e-1\"/></UIDR>");
+            Program.AddMsg(false, "<UIDR><SCANNER_CANCEL_REQUEST/></UIDR>");
 
             Assert.True(TestSupport.WaitFor(() => dm.Received.Contains("<Response RequestID=\"cap-1\" Name=\"310\"><Return Failed=\"False\" FailureCode=\"0\" /><Data /></Response>")));
+            Assert.Equal("e-1", Program.responceid);
+            Assert.Contains("Name=\"SCANNER_CANCEL_RESPONSE\"", dm.Received);
             Assert.True(Program.SendSample);
             byte[] record = Program.LastFrame;
             Assert.Equal(64 * 80 + 46, record.Length);
@@ -158,12 +164,14 @@ namespace RENNEZO.Tests
         {
             TestSupport.Prepare();
             TestSupport.OpenScanner("scanner5151.pgm");
-            foreach (string pair in new[] { "EyeLeft:14", "EyeRight:13", "FacePortrait:15", "NoSuchId:0" })
+            // id : finger position : device mode
+            foreach (string pair in new[] { "EyeLeft:14:4", "EyeRight:13:5", "LeftThumb:10:2", "FacePortrait:15:3", "NoSuchId:0:3" })
             {
                 Program.LastFrame = null;
                 Program.AddMsg(false, CaptureRight.Replace("RightThumb", pair.Split(':')[0]));
                 Assert.True(TestSupport.WaitFor(() => Program.SendSample && Program.LastFrame != null && !Program.IsStartCapture), pair);
                 Assert.Equal(int.Parse(pair.Split(':')[1]), Program.LastFrame[36]);
+                Assert.Equal(int.Parse(pair.Split(':')[2]), TestSupport.Get("m_mode"));
                 Program.SendSample = false;
             }
         }

@@ -40,6 +40,17 @@ namespace RENNEZO.Tests
             byte[] reply = new byte[4096];
             client.ReadTimeout = 15000;
             Assert.Contains("<Response RequestID=\"event-1\" Name=\"StopResponse\">", Encoding.ASCII.GetString(reply, 0, client.Read(reply, 0, reply.Length)));
+
+            // A second client does not take the first one's commands away.
+            object first = TestSupport.Get("ServerclientStream");
+            new TcpClient("127.0.0.1", EventPort);
+            Assert.True(TestSupport.WaitFor(() => TestSupport.Get("ServerclientStream") != first));
+            foreach (string id in new[] { "a-1", "a-2" })
+            {
+                request = Encoding.ASCII.GetBytes("<UIDR><ExtQualityRequest id=\"" + id + "\"/></UIDR>");
+                client.Write(request, 0, request.Length);
+                Assert.True(TestSupport.WaitFor(() => Program.responceid == id), id);
+            }
             TestSupport.Call("OnStopService");
         }
 
