@@ -95,7 +95,6 @@ namespace RENNEZO
                 {
                     file.WriteLine(newLine);
                     file.Flush();
-                    file.Close();
                 }
             }
             catch (Exception ex)
