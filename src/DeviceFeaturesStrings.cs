@@ -1,6 +1,5 @@
 using System.Runtime.CompilerServices;
 using StringLookup;
-using esEYKM5RFATvlUNoSg;
 namespace RENNEZO
 {
     public partial class DeviceFeaturesStrings
@@ -19,14 +18,14 @@ namespace RENNEZO
             TriggerInitialization();
             // The fields are static and filled once in the type initializer, so every instance
             // shares the same three strings.
-            AutoCaptureBlocking = StringTable.e3u2EZYMB(18098);
-            MultipleUSBConnectionsAllowed = StringTable.e3u2EZYMB(18144);
-            Resolution1000DPI = StringTable.e3u2EZYMB(18212);
+            AutoCaptureBlocking = StringTable.GetString(18098);
+            MultipleUSBConnectionsAllowed = StringTable.GetString(18144);
+            Resolution1000DPI = StringTable.GetString(18212);
         }
         [MethodImpl(MethodImplOptions.NoInlining)]
         internal static void TriggerInitialization()
         {
-            RuntimeBootstrap.RUflJu3zE9NYS();
+            RuntimeBootstrap.Initialize();
         }
         [MethodImpl(MethodImplOptions.NoInlining)]
         internal static bool AlwaysTrue()

@@ -1,6 +1,6 @@
 using System.Runtime.CompilerServices;
 using System.Net;
-using esEYKM5RFATvlUNoSg;
+using StringLookup;
 
 namespace RENNEZO
 {
@@ -38,7 +38,7 @@ namespace RENNEZO
         [MethodImpl(MethodImplOptions.NoInlining)]
         internal static void TriggerInitialization()
         {
-            RuntimeBootstrap.RUflJu3zE9NYS();
+            RuntimeBootstrap.Initialize();
         }
         [MethodImpl(MethodImplOptions.NoInlining)]
         internal static bool AlwaysTrue()

@@ -1,5 +1,5 @@
 // Stand-in for the string-hiding layer of the code (StringLookup.StringTable and
-// esEYKM5RFATvlUNoSg.RuntimeBootstrap). It decodes nothing: every hidden string is a placeholder
+// StringLookup.RuntimeBootstrap). It decodes nothing: every hidden string is a placeholder
 // made from its index alone, the index's decimal text, the same on every call.
 namespace StringLookup
 {
@@ -9,20 +9,12 @@ namespace StringLookup
         {
             return index.ToString();
         }
-
-        public static string e3u2EZYMB(int index)
-        {
-            return index.ToString();
-        }
     }
-}
 
-namespace esEYKM5RFATvlUNoSg
-{
     public static class RuntimeBootstrap
     {
         // The layer has nothing to prepare here.
-        public static void RUflJu3zE9NYS()
+        public static void Initialize()
         {
         }
     }
