@@ -294,7 +294,7 @@ namespace RENNEZO
                             MissingObjectCount++;
                         }
 
-                        // The flags are set before capt_stop, so anything polling them sees the
+                        // The flags are set before Force_Capture, so anything polling them sees the
                         // stop before the device is stopped.
                         if (XmlReader.Name.CompareTo("StopRequest") == 0)
                         {
@@ -404,7 +404,7 @@ namespace RENNEZO
 
         /// <summary>
         /// Reads from the server stream until a read returns 0 bytes or fails. Each chunk is handed
-        /// to temprcvd on its own.
+        /// to AddMsg on its own.
         /// </summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
         private static void ReceiveMsg()
@@ -412,7 +412,7 @@ namespace RENNEZO
             try
             {
                 // Each Read returns at most 4096 bytes. A message split across reads, or several
-                // messages in one read, reach temprcvd as separate pieces or as one piece.
+                // messages in one read, reach AddMsg as separate pieces or as one piece.
                 byte[] buffer = new byte[4096];
                 do
                 {

@@ -150,14 +150,14 @@ namespace RENNEZO
                     }
 
                     // Each read is treated as one whole request. A request split across reads, or
-                    // two requests in one read, reach TriggerCapture as they arrived.
+                    // two requests in one read, reach AddMsg as they arrived.
                     strEOT = encoder.GetString(data, 0, numberOfBytesRead);
 
                     logstocsv(DsrNumber, "Receive", "0", "", DateTime.Now.ToString(), strEOT);
 
                     Logs.AddLog(strEOT);
 
-                    // A capture is triggered for every received chunk, whatever its content.
+                    // Every received chunk is handed to AddMsg, whatever its content.
                     AddMsg(true, strEOT);
                 }
             }

@@ -67,8 +67,8 @@ namespace RENNEZO
 
                     result = InitialiseDevice();
 
-                    // Both 0 and -106 from OpenDevice count as an open device and lead to the
-                    // device info reply.
+                    // Both 0 and -106 from InitialiseDevice count as an open device and lead to
+                    // the arrival message.
                     if (result == 0 || result == -106)
                     {
                         objXmlOpr.CreateArrivalRequest(RequestID, operationID, serviceID, DeviceSerialNumber.ToString());
