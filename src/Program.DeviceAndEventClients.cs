@@ -126,7 +126,7 @@ namespace RENNEZO
             {
                 while (true)
                 {
-                    string strEOT;
+                    string message;
                     int numberOfBytesRead = 0;
 
                     try
@@ -151,14 +151,14 @@ namespace RENNEZO
 
                     // Each read is treated as one whole request. A request split across reads, or
                     // two requests in one read, reach AddMsg as they arrived.
-                    strEOT = encoder.GetString(data, 0, numberOfBytesRead);
+                    message = encoder.GetString(data, 0, numberOfBytesRead);
 
-                    logstocsv(DsrNumber, "Receive", "0", "", DateTime.Now.ToString(), strEOT);
+                    logstocsv(DsrNumber, "Receive", "0", "", DateTime.Now.ToString(), message);
 
-                    Logs.AddLog(strEOT);
+                    Logs.AddLog(message);
 
                     // Every received chunk is handed to AddMsg, whatever its content.
-                    AddMsg(true, strEOT);
+                    AddMsg(true, message);
                 }
             }
             catch (Exception exception)
@@ -220,7 +220,7 @@ namespace RENNEZO
 
                 m_prevStopped = true;
 
-                TimeoutTextBox = (0).ToString();
+                CaptureTimeout = (0).ToString();
                 ReductionLevel = (100).ToString();
 
                 result = RealScan.RealScanSDK.RS_GetDeviceInfo(deviceHandle, ref deviceInfo);

@@ -30,7 +30,7 @@ namespace RENNEZO
         {
             try
             {
-                string e = "";
+                string messagePath = "";
                 // This check is a plain substring test, so it also logs an error entry for a
                 // processinitialencodingresponse that later gets written out as a normal response.
                 if (Xmlmessage.Contains("<processinitialencodingresponse"))
@@ -46,14 +46,14 @@ namespace RENNEZO
                 // more than one keyword is routed to the first branch that matches.
                 if (Xmlmessage.Contains("encodingcaptureresponse"))
                 {
-                    // A response file that already exists is neither overwritten nor re-read; e
-                    // stays empty and no read is queued until the file is gone.
+                    // A response file that already exists is neither overwritten nor re-read;
+                    // messagePath stays empty and no read is queued until the file is gone.
                     if (!File.Exists(Path.GetDirectoryName(AppDomain.CurrentDomain.BaseDirectory) + "\\SvrResposnse.xml"))
                     {
                         FileWriter = new StreamWriter(Path.GetDirectoryName(AppDomain.CurrentDomain.BaseDirectory) + "\\SvrResposnse.xml");
                         FileWriter.WriteLine(Xmlmessage);
                         FileWriter.Flush();
-                        e = Path.GetDirectoryName(AppDomain.CurrentDomain.BaseDirectory) + "\\SvrResposnse.xml";
+                        messagePath = Path.GetDirectoryName(AppDomain.CurrentDomain.BaseDirectory) + "\\SvrResposnse.xml";
                         logstocsv(DsrNumber, INFO, "Server", "Response", DateTime.Now.ToString(), Xmlmessage);
                     }
                 }
@@ -64,7 +64,7 @@ namespace RENNEZO
                         FileWriter = new StreamWriter(Path.GetDirectoryName(AppDomain.CurrentDomain.BaseDirectory) + "\\ProcessResponse.xml");
                         FileWriter.WriteLine(Xmlmessage);
                         FileWriter.Flush();
-                        e = Path.GetDirectoryName(AppDomain.CurrentDomain.BaseDirectory) + "\\ProcessResponse.xml";
+                        messagePath = Path.GetDirectoryName(AppDomain.CurrentDomain.BaseDirectory) + "\\ProcessResponse.xml";
                         logstocsv(DsrNumber, INFO, "Server", "Response", DateTime.Now.ToString(), Xmlmessage);
                     }
                 }
@@ -75,7 +75,7 @@ namespace RENNEZO
                         FileWriter = new StreamWriter(Path.GetDirectoryName(AppDomain.CurrentDomain.BaseDirectory) + "\\ArrivalResponse.xml");
                         FileWriter.WriteLine(Xmlmessage);
                         FileWriter.Flush();
-                        e = Path.GetDirectoryName(AppDomain.CurrentDomain.BaseDirectory) + "\\ArrivalResponse.xml";
+                        messagePath = Path.GetDirectoryName(AppDomain.CurrentDomain.BaseDirectory) + "\\ArrivalResponse.xml";
                         logstocsv(DsrNumber, INFO, "Server", "Response", DateTime.Now.ToString(), Xmlmessage);
                     }
                 }
@@ -84,14 +84,14 @@ namespace RENNEZO
                     // StartResponse.xml and the log file are overwritten on every call, unlike the
                     // response files above.
                     FileWriter = new StreamWriter(Path.GetDirectoryName(AppDomain.CurrentDomain.BaseDirectory) + "\\StartResponse.xml");
-                    e = Path.GetDirectoryName(AppDomain.CurrentDomain.BaseDirectory) + "\\StartResponse.xml";
+                    messagePath = Path.GetDirectoryName(AppDomain.CurrentDomain.BaseDirectory) + "\\StartResponse.xml";
                     FileWriter.WriteLine(Xmlmessage);
                     FileWriter.Flush();
                 }
                 else
                 {
                     FileWriter = new StreamWriter(Path.GetDirectoryName(AppDomain.CurrentDomain.BaseDirectory) + "\\LORVONIX_LOG.LOG");
-                    e = Path.GetDirectoryName(AppDomain.CurrentDomain.BaseDirectory) + "\\LORVONIX_LOG.LOG";
+                    messagePath = Path.GetDirectoryName(AppDomain.CurrentDomain.BaseDirectory) + "\\LORVONIX_LOG.LOG";
                     FileWriter.WriteLine(Xmlmessage);
                     FileWriter.Flush();
                 }
@@ -101,12 +101,12 @@ namespace RENNEZO
                 {
                     FileWriter.Close();
                 }
-                // An empty e means nothing new was written, so no read is queued.
-                if (e != "")
+                // An empty messagePath means nothing new was written, so no read is queued.
+                if (messagePath != "")
                 {
                     // Runs before the read is queued so the reader starts from a prepared state.
                     PrepareResponseRead();
-                    ThreadPool.QueueUserWorkItem(new WaitCallback(ReadXmlFromServer), e);
+                    ThreadPool.QueueUserWorkItem(new WaitCallback(ReadXmlFromServer), messagePath);
                 }
             }
             catch (System.Exception ex)
@@ -239,12 +239,12 @@ namespace RENNEZO
         [MethodImpl(MethodImplOptions.NoInlining)]
         public static void ComWithServer(bool Server,string ComXmlPath)
         {
-            string e = "";
+            string message = "";
             try
             {
                 FileReader = new StreamReader(ComXmlPath);
-                e = FileReader.ReadToEnd();
-                AddMsg(Server, e);
+                message = FileReader.ReadToEnd();
+                AddMsg(Server, message);
                 // If AddMsg throws, this Close is skipped and the reader is left open.
                 FileReader.Close();
             }

@@ -104,7 +104,7 @@ namespace RENNEZO
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-        private static void sleeps()
+        private static void PollLoop()
         {
             // This loop never exits and calls PollAttcahedDevice every 100 ms, alongside the 2000
             // ms timer that calls the same method.
@@ -123,11 +123,11 @@ namespace RENNEZO
                 Process currentprocess;
                 Process previousprocess;
 
-                Process[] WebBarcodeServer = Process.GetProcesses();
+                Process[] runningProcesses = Process.GetProcesses();
 
-                for (int i = 0; i < WebBarcodeServer.Length; i++)
+                for (int i = 0; i < runningProcesses.Length; i++)
                 {
-                    Process process = WebBarcodeServer[i];
+                    Process process = runningProcesses[i];
 
                     if (string.Equals(process.ProcessName, "DEVICE_COMM"))
                     {
@@ -182,7 +182,7 @@ namespace RENNEZO
                 PingT.Enabled = true;
                 PingT.Start();
 
-                Thread t = new Thread(new System.Threading.ThreadStart(sleeps));
+                Thread t = new Thread(new System.Threading.ThreadStart(PollLoop));
                 // The loop never ends, so only a background thread lets the process end at stop.
                 t.IsBackground = true;
                 t.Start();

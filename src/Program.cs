@@ -185,7 +185,7 @@ namespace RENNEZO
         private int m_numOfTargets;
         public static bool SendSample = false;
         public static bool SendVideo;
-        private static string TimeoutTextBox;
+        private static string CaptureTimeout;
         private static string ReductionLevel;
         private static int count;
         /// <summary>
@@ -361,7 +361,7 @@ namespace RENNEZO
             CurrentFrame = new byte[capturedImageWidth * capturedImageHeight];
 
             byte[] src;
-            int heightDiv2 = 0;
+            int quality = 0;
 
             src = new byte[capturedImageWidth * capturedImageHeight];
 
@@ -370,33 +370,33 @@ namespace RENNEZO
             Marshal.Copy(capturedImageData, src, 0, capturedImageWidth * capturedImageHeight);
             src.CopyTo(CurrentFrame, 0);
 
-            // The SDK writes a grade into heightDiv2, and the switch below turns it into a
+            // The SDK writes a grade into quality, and the switch below turns it into a
             // percentage before it is passed on as the sample quality. Grade 1 maps to 100, grade
             // 5 to 20, and each step in between lowers it by 20.
-            int res = RealScanSDK.RS_GetQualityScore(capturedImageData, capturedImageWidth, capturedImageHeight, ref heightDiv2);
+            int res = RealScanSDK.RS_GetQualityScore(capturedImageData, capturedImageWidth, capturedImageHeight, ref quality);
 
             // Any grade outside 1 to 5 has no case and passes through unchanged, so SampleCapture
             // then receives the raw value rather than a percentage.
-            switch (heightDiv2)
+            switch (quality)
             {
                 case 1:
-                    heightDiv2 = 100;
+                    quality = 100;
                     break;
                 case 2:
-                    heightDiv2 = 80;
+                    quality = 80;
                     break;
                 case 3:
-                    heightDiv2 = 60;
+                    quality = 60;
                     break;
                 case 4:
-                    heightDiv2 = 40;
+                    quality = 40;
                     break;
                 case 5:
-                    heightDiv2 = 20;
+                    quality = 20;
                     break;
             }
 
-            LastFrame = SampleCapture(CurrentFrame, capturedImageWidth, capturedImageHeight, FingerPosition, heightDiv2);
+            LastFrame = SampleCapture(CurrentFrame, capturedImageWidth, capturedImageHeight, FingerPosition, quality);
 
             // As in the preview path, a length of width*height+46 is the only case treated as a
             // complete sample. For example, a 400x500 capture must yield 200046 bytes before
