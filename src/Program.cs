@@ -194,27 +194,19 @@ namespace RENNEZO
         [MethodImplAttribute(MethodImplOptions.NoInlining)]
         private static void captureCallbackInt(int errorCode, IntPtr imageData, int imageWidth, int imageHeight)
         {
-                afterAutoCaptureCallback afterAutoCaptureC;
                 m_result = errorCode;
                 if (errorCode != 0)
                 {
                     RealScanSDK.RS_GetErrString(errorCode, ref m_errorMsg);
 
-                    object[] currentFingSoftData = new object[4];
-                    currentFingSoftData[0] = "After autocapture Error Code : ";
-                    currentFingSoftData[1] = errorCode;
-                    currentFingSoftData[2] = " : Finger Capture- soft done";
-                    currentFingSoftData[3] = m_errorMsg;
-
-                    Console.WriteLine(String.Join("", currentFingSoftData));
+                    Console.WriteLine("After autocapture Error Code : " + errorCode + " : Finger Capture- soft done" + m_errorMsg);
 
                     // Only the one error code read from the string table is still routed through
                     // captureProcess, which reports it as a failed capture. Every nonzero code
                     // ends with all devices being closed.
                     if (errorCode.ToString() == StringLookup.StringTable.GetString(62))
                     {
-                        afterAutoCaptureC = captureProcess;
-                        afterAutoCaptureC(errorCode, imageData, imageWidth, imageHeight);
+                        captureProcess(errorCode, imageData, imageWidth, imageHeight);
                     }
 
                     // This closes every device, not just deviceHandle, so any later capture must
@@ -223,11 +215,9 @@ namespace RENNEZO
                 }
                 else
                 {
-                    afterAutoCaptureC = captureProcess;
-
                     // errorCode is always 0 on this path, so captureProcess takes its success
                     // branch.
-                    afterAutoCaptureC(errorCode, imageData, imageWidth, imageHeight);
+                    captureProcess(errorCode, imageData, imageWidth, imageHeight);
 
                     xcount++;
                 }
@@ -246,9 +236,7 @@ namespace RENNEZO
         {
             // The handle argument is dropped here; captureCallbackInt acts on the shared static
             // state and the single deviceHandle field.
-            RSRawCaptureCallback rawCaptureCallback = captureCallbackInt;
-
-            rawCaptureCallback(errorCode, imageData, imageWidth, imageHeight);
+            captureCallbackInt(errorCode, imageData, imageWidth, imageHeight);
         }
 
         static int size;
@@ -281,19 +269,13 @@ namespace RENNEZO
         private static void advPreviewDataCallback(int deviceHandle, int errorCode, IntPtr imageData, int imageWidth, int imageHeight, int quality, int status)
         {
             // Copy previewing image data
-            int width = 0;
-            int height = 0;
-            byte[] frame = null;
-            width = imageWidth;
-            height = imageHeight;
             // The frame is sized as one byte per pixel, width*height, so the SDK preview buffer is
             // assumed to be 8-bit greyscale.
-            frame = new byte[imageWidth * imageHeight];
+            byte[] frame = new byte[imageWidth * imageHeight];
             // The preview buffer is copied before the handler runs so that processing works on
             // managed memory the SDK cannot reuse.
             Marshal.Copy(imageData, frame, 0, imageWidth * imageHeight);
-            RSRawAdvPreviewCallback rawAdvPreviewCallback = advPreviewCallbackInt;
-            rawAdvPreviewCallback(errorCode, frame, width, height, quality, status);
+            advPreviewCallbackInt(errorCode, frame, imageWidth, imageHeight, quality, status);
             
         }
         #region DoCapture

@@ -1,6 +1,0 @@
-using System;
-
-namespace RENNEZO
-{
-    public delegate void afterAutoCaptureCallback(int captureResult, IntPtr imageData, int imageWidth, int imageHeight);
-}
