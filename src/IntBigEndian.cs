@@ -25,15 +25,13 @@ namespace RENNEZO
         {
             // Swaps back to host order, so a round trip through this type returns the original
             // int.
-            int hostValue = ToHostOrder(value.val);
-            return hostValue;
+            return ToHostOrder(value.val);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         public static implicit operator IntBigEndian(int value)
         {
-            IntBigEndian result = new IntBigEndian(value: value);
-            return result;
+            return new IntBigEndian(value);
         }
         [MethodImpl(MethodImplOptions.NoInlining)]
         internal static void TriggerInitialization()

@@ -206,15 +206,13 @@ namespace RENNEZO
         /// </summary>
         public static bool check_regular()
         {
-            bool _RVal = false;
             List<USBDeviceInfo> devices = GetUSBDevices();
 
             foreach (USBDeviceInfo device in devices)
             {
                 if (device.Description == StringLookup.StringTable.GetString(5114))
                 {
-                    _RVal = true;
-                    return _RVal;
+                    return true;
                 }
             }
 
@@ -238,7 +236,7 @@ namespace RENNEZO
             #endregion
             CurrentAttachedDev = 0;
             IsAquesionInProcess = false;
-            return _RVal;
+            return false;
         }
 
         private static List<USBDeviceInfo> GetUSBDevices()

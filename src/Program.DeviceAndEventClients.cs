@@ -29,8 +29,7 @@ namespace RENNEZO
                         logstocsv(DsrNumber, "RS_InitSDK Error", "1", "1", DateTime.Now.ToString(), m_errorMsg);
                         CurrentAttachedDev = 0;
                         RealScan.RealScanSDK.RS_ExitAllDevices();
-                        flag = false;
-                        return flag;
+                        return false;
                     }
                 }
 
@@ -42,8 +41,7 @@ namespace RENNEZO
                     // later call can still find a scanner.
                     if (CurrentAttachedDev <= 0)
                     {
-                        flag = false;
-                        return flag;
+                        return false;
                     }
 
                     objXmlOpr.CreateRemovalRequest(RequestID);
@@ -58,8 +56,7 @@ namespace RENNEZO
                     IsArrivalSent = false;
                     RealScan.RealScanSDK.RS_ExitAllDevices();
                     RealScan.RealScanSDK.RS_ExitSDK();
-                    flag = false;
-                    return flag;
+                    return false;
                 }
 
                 RealScan.RSDeviceInfo deviceInfo = new RealScan.RSDeviceInfo();
@@ -179,8 +176,6 @@ namespace RENNEZO
         {
             // 100 is the result for an exception. Any other nonzero value is the error code
             // returned by the toolkit, and 0 means the scanner opened.
-            int output = 100;
-            
             try
             {
                 UsetDefined_MainVars();
@@ -200,8 +195,7 @@ namespace RENNEZO
                     RealScan.RealScanSDK.RS_GetErrString(result, ref m_errorMsg);
                     logstocsv(DsrNumber, "Error Opening Scanner", "1", "", DateTime.Now.ToString(), "Not Possible to Open the Scanner :: " + m_errorMsg);
                     Console.WriteLine("Result of Open Device `" + result + "` Err String " + m_errorMsg);
-                    output = result;
-                    return output;
+                    return result;
                 }
 
                 Console.WriteLine("Device opening function returned " + result);
@@ -229,8 +223,7 @@ namespace RENNEZO
                     RealScan.RealScanSDK.RS_GetErrString(result, ref m_errorMsg);
                     logstocsv(DsrNumber, "Error Reading Scanner Info", "1", "1",  DateTime.Now.ToString(), "Cannot Read Scanner Info :: " + m_errorMsg);
                     Console.WriteLine("Result of Read Scanner Info `" + result + "` Err String " + m_errorMsg);
-                    output = result;
-                    return output;
+                    return result;
                 }
 
                 // A failed callback registration is only written to the console. Opening still
@@ -256,8 +249,7 @@ namespace RENNEZO
 
                 logstocsv(DsrNumber, "Scanner Connection Successful", "0", "1",  DateTime.Now.ToString(), "Device Serial No " + DsrNumber);
 
-                output = 0;
-                return output;
+                return 0;
             }
             catch (Exception exception)
             {
@@ -265,10 +257,8 @@ namespace RENNEZO
 
                 Console.WriteLine("Error in Opening Scanner Device " + exception.Message);
                 Logs.AddLog("Error in Opening Scanner Device : " + exception.Message);
-                output = 100;
-                
             }
-            return output;
+            return 100;
         }
 
         private static void ListenForClients()

@@ -355,7 +355,7 @@ namespace RENNEZO
             // The SDK writes a grade into quality, and the switch below turns it into a
             // percentage before it is passed on as the sample quality. Grade 1 maps to 100, grade
             // 5 to 20, and each step in between lowers it by 20.
-            int res = RealScanSDK.RS_GetQualityScore(capturedImageData, capturedImageWidth, capturedImageHeight, ref quality);
+            RealScanSDK.RS_GetQualityScore(capturedImageData, capturedImageWidth, capturedImageHeight, ref quality);
 
             // Any grade outside 1 to 5 has no case and passes through unchanged, so SampleCapture
             // then receives the raw value rather than a percentage.
