@@ -82,7 +82,7 @@ namespace RENNEZO
 			{
 				// Both parts follow the current culture, for example "3/14/2024   at  2:05:09 PM
 				// ".
-				this.sLogFormat = DateTime.Now.ToShortDateString().ToString() + "   at  " + DateTime.Now.ToLongTimeString().ToString() + "  ";
+				this.sLogFormat = DateTime.Now.ToShortDateString() + "   at  " + DateTime.Now.ToLongTimeString() + "  ";
 				this.ErrorWriter.WriteLine(this.sLogFormat + sErrMsg + "   -------------------------------------");
 				this.ErrorWriter.Flush();
 			}
@@ -108,7 +108,7 @@ namespace RENNEZO
 		{
 			try
 			{
-				this.sLogFormat = DateTime.Now.ToShortDateString().ToString() + "   at  " + DateTime.Now.ToLongTimeString().ToString() + "  ";
+				this.sLogFormat = DateTime.Now.ToShortDateString() + "   at  " + DateTime.Now.ToLongTimeString() + "  ";
 				// Each entry takes four lines: the timestamp, the indented message, a blank line
 				// and a dashed separator.
 				this.LogWriter.WriteLine(this.sLogFormat);

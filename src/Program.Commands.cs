@@ -80,7 +80,7 @@ namespace RENNEZO
                                     {
                                         // SvrRequestId keeps only the last ID read. It is later
                                         // used to acknowledge StopRequest and StopResponse.
-                                        SvrRequestId = XmlReader.Value.ToString();
+                                        SvrRequestId = XmlReader.Value;
                                         lstreqid.Add(SvrRequestId);
                                     }
                                 }
@@ -112,73 +112,73 @@ namespace RENNEZO
                                         // chain. The MissingObject codes below use the same
                                         // numbers for the same names, so the two lists must change
                                         // together.
-                                        if (XmlReader.Value.ToString() == "EyeLeft") // 4
+                                        if (XmlReader.Value == "EyeLeft") // 4
                                         {
                                             SetDeviceMode(4);
                                             ObjectToScan = 1;
                                         }
-                                        else if (XmlReader.Value.ToString() == "EyeRight") // 5
+                                        else if (XmlReader.Value == "EyeRight") // 5
                                         {
                                             SetDeviceMode(5);
                                             ObjectToScan = 2;
 
                                         }
-                                        else if (XmlReader.Value.ToString() == "FacePortrait") // 3
+                                        else if (XmlReader.Value == "FacePortrait") // 3
                                         {
                                             SetDeviceMode(3);
                                             ObjectToScan = 3;
                                         }
-                                        else if (XmlReader.Value.ToString() == "FourFingersRight") // 2
+                                        else if (XmlReader.Value == "FourFingersRight") // 2
                                         {
                                             SetDeviceMode(2);
                                             ObjectToScan = 4;
                                         }
-                                        else if (XmlReader.Value.ToString() == "FourFingersLeft") // 2
+                                        else if (XmlReader.Value == "FourFingersLeft") // 2
                                         {
                                             SetDeviceMode(2);
                                             ObjectToScan = 5;
                                         }
-                                        else if (XmlReader.Value.ToString() == "LeftThumb")
+                                        else if (XmlReader.Value == "LeftThumb")
                                         {
                                             SetDeviceMode(2);
                                             ObjectToScan = 6;
                                         }
-                                        else if (XmlReader.Value.ToString() == "RightThumb") // 2
+                                        else if (XmlReader.Value == "RightThumb") // 2
                                         {
                                             SetDeviceMode(2);
                                             ObjectToScan = 7;
                                         }
-                                        else if (XmlReader.Value.ToString() == "IndexIndexLeft") // 2
+                                        else if (XmlReader.Value == "IndexIndexLeft") // 2
                                         {
                                             SetDeviceMode(2);
                                             ObjectToScan = 8;
                                         }
-                                        else if (XmlReader.Value.ToString() == "index_LittleLeft") // 2
+                                        else if (XmlReader.Value == "index_LittleLeft") // 2
                                         {
                                             SetDeviceMode(2);
                                             ObjectToScan = 9;
                                         }
-                                        else if (XmlReader.Value.ToString() == "Indexknuckle_LittleLeft") // 2
+                                        else if (XmlReader.Value == "Indexknuckle_LittleLeft") // 2
                                         {
                                             SetDeviceMode(2);
                                             ObjectToScan = 10;
                                         }
-                                        else if (XmlReader.Value.ToString() == "IndexIndexRight") // 2
+                                        else if (XmlReader.Value == "IndexIndexRight") // 2
                                         {
                                             SetDeviceMode(2);
                                             ObjectToScan = 11;
                                         }
-                                        else if (XmlReader.Value.ToString() == "index_LittleRight") // 2
+                                        else if (XmlReader.Value == "index_LittleRight") // 2
                                         {
                                             SetDeviceMode(2);
                                             ObjectToScan = 12;
                                         }
-                                        else if (XmlReader.Value.ToString() == "Indexknuckle_LittleRight") // 2
+                                        else if (XmlReader.Value == "Indexknuckle_LittleRight") // 2
                                         {
                                             SetDeviceMode(2);
                                             ObjectToScan = 13;
                                         }
-                                        else if (XmlReader.Value.ToString() == "FinalRound") // 2
+                                        else if (XmlReader.Value == "FinalRound") // 2
                                         {
                                             SetDeviceMode(2);
                                             ObjectToScan = 14;
@@ -200,7 +200,7 @@ namespace RENNEZO
                                     // flag is never cleared here.
                                     if (XmlReader.Name.CompareTo("AutoCapture") == 0 && XmlReader.HasAttributes)
                                     {
-                                        AutoCap = XmlReader.Value.ToString();
+                                        AutoCap = XmlReader.Value;
                                         if (AutoCap.CompareTo("True") == 0)
                                         {
                                             AutoCapture = true;
@@ -232,59 +232,59 @@ namespace RENNEZO
                                     XmlReader.MoveToAttribute(i);
                                     if (XmlReader.Name.CompareTo("id") == 0)
                                     {
-                                        if (XmlReader.Value.ToString() == "EyeLeft")
+                                        if (XmlReader.Value == "EyeLeft")
                                         {
                                             MissingObject[MissingObjectCount] = 1;
                                         }
-                                        else if (XmlReader.Value.ToString() == "EyeRight")
+                                        else if (XmlReader.Value == "EyeRight")
                                         {
                                             MissingObject[MissingObjectCount] = 2;
                                         }
-                                        else if (XmlReader.Value.ToString() == "FacePortrait")
+                                        else if (XmlReader.Value == "FacePortrait")
                                         {
                                             MissingObject[MissingObjectCount] = 3;
                                         }
-                                        else if (XmlReader.Value.ToString() == "FourFingersRight")
+                                        else if (XmlReader.Value == "FourFingersRight")
                                         {
                                             MissingObject[MissingObjectCount] = 4;
                                         }
-                                        else if (XmlReader.Value.ToString() == "FourFingersLeft")
+                                        else if (XmlReader.Value == "FourFingersLeft")
                                         {
                                             MissingObject[MissingObjectCount] = 5;
                                         }
-                                        else if (XmlReader.Value.ToString() == "LeftThumb")
+                                        else if (XmlReader.Value == "LeftThumb")
                                         {
                                             MissingObject[MissingObjectCount] = 6;
                                         }
-                                        else if (XmlReader.Value.ToString() == "RightThumb")
+                                        else if (XmlReader.Value == "RightThumb")
                                         {
                                             MissingObject[MissingObjectCount] = 7;
                                         }
-                                        else if (XmlReader.Value.ToString() == "IndexIndexLeft")
+                                        else if (XmlReader.Value == "IndexIndexLeft")
                                         {
                                             MissingObject[MissingObjectCount] = 8;
                                         }
-                                        else if (XmlReader.Value.ToString() == "index_LittleLeft")
+                                        else if (XmlReader.Value == "index_LittleLeft")
                                         {
                                             MissingObject[MissingObjectCount] = 9;
                                         }
-                                        else if (XmlReader.Value.ToString() == "Indexknuckle_LittleLeft")
+                                        else if (XmlReader.Value == "Indexknuckle_LittleLeft")
                                         {
                                             MissingObject[MissingObjectCount] = 10;
                                         }
-                                        else if (XmlReader.Value.ToString() == "IndexIndexRight")
+                                        else if (XmlReader.Value == "IndexIndexRight")
                                         {
                                             MissingObject[MissingObjectCount] = 11;
                                         }
-                                        else if (XmlReader.Value.ToString() == "index_LittleRight")
+                                        else if (XmlReader.Value == "index_LittleRight")
                                         {
                                             MissingObject[MissingObjectCount] = 12;
                                         }
-                                        else if (XmlReader.Value.ToString() == "Indexknuckle_LittleRight")
+                                        else if (XmlReader.Value == "Indexknuckle_LittleRight")
                                         {
                                             MissingObject[MissingObjectCount] = 13;
                                         }
-                                        else if (XmlReader.Value.ToString() == "FinalRound")
+                                        else if (XmlReader.Value == "FinalRound")
                                         {
                                             MissingObject[MissingObjectCount] = 14;
                                         }
@@ -342,7 +342,7 @@ namespace RENNEZO
                                     if (XmlReader.Name.CompareTo("id") == 0)
                                     {
                                         IsStartCapture = false;
-                                        responceid = XmlReader.Value.ToString();
+                                        responceid = XmlReader.Value;
                                     }
                                 }
                             }

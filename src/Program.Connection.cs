@@ -95,25 +95,25 @@ namespace RENNEZO
                 Rectangle rect = new Rectangle(0, 0, bmpImage.Width, bmpImage.Height);
                 // The bitmap must already be 8bpp indexed with the raw image's dimensions, because
                 // the lock requests Format8bppIndexed and the copy assumes one byte per pixel.
-                bmpData = (BitmapData)bmpImage.LockBits(rect,
+                bmpData = bmpImage.LockBits(rect,
                                                ImageLockMode.WriteOnly, PixelFormat.Format8bppIndexed);
 
                 #region "Copy Image byte[] to Bitmap object on the stride gaps "
                 // Stride is the padded row width of the locked bitmap, so a 250-pixel-wide image
                 // with a stride of 252 leaves 2 padding bytes per row. RawImage is read as tightly
                 // packed rows of exactly Width bytes.
-                int stridePadding = bmpData.Stride - (int)bmpImage.Width;
+                int stridePadding = bmpData.Stride - bmpImage.Width;
                 if (stridePadding != 0)
                 {
                     int rawIndex = 0;
                     IntPtr bmpDataIndex = bmpData.Scan0;
                     for (int iRows = 0; iRows < bmpImage.Height; iRows++)
                     {
-                        System.Runtime.InteropServices.Marshal.Copy(RawImage, rawIndex, (IntPtr)bmpDataIndex, (int)bmpImage.Width);
+                        System.Runtime.InteropServices.Marshal.Copy(RawImage, rawIndex, bmpDataIndex, bmpImage.Width);
                         // Advance the destination by the full stride but the source by only Width,
                         // so each row lands at its padded offset.
                         bmpDataIndex += bmpData.Stride;
-                        rawIndex += (int)bmpImage.Width;
+                        rawIndex += bmpImage.Width;
                     }
                 }
                 else  //no stridepadding are there

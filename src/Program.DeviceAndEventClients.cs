@@ -214,8 +214,8 @@ namespace RENNEZO
 
                 m_prevStopped = true;
 
-                CaptureTimeout = (0).ToString();
-                ReductionLevel = (100).ToString();
+                CaptureTimeout = "0";
+                ReductionLevel = "100";
 
                 result = RealScan.RealScanSDK.RS_GetDeviceInfo(deviceHandle, ref deviceInfo);
                 if (result != 0)

@@ -189,7 +189,7 @@ namespace RENNEZO
             }
             catch (Exception ex)
             {
-                Logs.AddLog("Suprema OtoStart " + Convert.ToString(ex.Message));
+                Logs.AddLog("Suprema OtoStart " + ex.Message);
             }
         }
 
@@ -213,8 +213,8 @@ namespace RENNEZO
             }
             catch (Exception ex)
             {
-                logstocsv(DsrNumber, "extern_callback_event", "", "", DateTime.Now.ToString(), Convert.ToString(ex.Message));
-                Logs.AddLog("Dm" + Convert.ToString(ex.Message));
+                logstocsv(DsrNumber, "extern_callback_event", "", "", DateTime.Now.ToString(), ex.Message);
+                Logs.AddLog("Dm" + ex.Message);
             }
         }
     }

@@ -160,7 +160,7 @@ public void CreateConnectRequest(string RequestID, string apiVer, string vdmVer)
 
                 // The comparison is ordinal in case, so only the exact name "GetStatus" drops the
                 // Data element; "getstatus" or "GetStatus " still gets one.
-                failed = (string.Compare(ResponeseName, "GetStatus") == 0) ? true : false;   //Don't add if failed GetStatus
+                failed = string.Compare(ResponeseName, "GetStatus") == 0;   //Don't add if failed GetStatus
 
                 // For every other response name an empty Data element follows Return inside
                 // Response.
