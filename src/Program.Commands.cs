@@ -421,7 +421,7 @@ namespace RENNEZO
                     // loop just as a closed connection does.
                     try
                     {
-                        bytesRead = clientStream.Read(buffer, 0, 4096);
+                        bytesRead = clientStream.Read(buffer, 0, buffer.Length);
                         if (!Debugger.IsAttached)
                         {
                             CurrentXMLData = null;

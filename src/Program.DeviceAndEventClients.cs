@@ -130,7 +130,7 @@ namespace RENNEZO
                     {
                         // Each thread reads the client passed in to it, not the shared
                         // ServerclientStream, which each new connection replaces.
-                        numberOfBytesRead = ((System.Net.Sockets.TcpClient)client).GetStream().Read(data, 0, 4096);
+                        numberOfBytesRead = ((System.Net.Sockets.TcpClient)client).GetStream().Read(data, 0, data.Length);
                     }
                     catch (Exception exception)
                     {

@@ -175,7 +175,7 @@ namespace RENNEZO
                 Logs.AddLog("CaptureSlap Exception " + e.Message);
                 ResetAfterError();
             }
-            return 34;
+            return (int)ErrorCode.ENCODE_SERVICE_EXCEPTION;
         }
 
 

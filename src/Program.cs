@@ -39,7 +39,7 @@ namespace RENNEZO
         /// This starts at int.MaxValue rather than 0, so a diagnostic value of 0 can be told apart
         /// from no value read yet.
         /// </summary>
-        public static uint LastDiagnosticValue = 0x7FFFFFFF;
+        public static uint LastDiagnosticValue = int.MaxValue;
         public static string DeviceUri;
         public static bool IsStopped;
         public static int CurrentAttachedDev;
