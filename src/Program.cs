@@ -342,15 +342,11 @@ namespace RENNEZO
             SendVideo = false;
             CurrentFrame = new byte[capturedImageWidth * capturedImageHeight];
 
-            byte[] src;
             int quality = 0;
-
-            src = new byte[capturedImageWidth * capturedImageHeight];
 
             // The unmanaged buffer is copied at once because the SDK owns it; only the managed
             // copy in CurrentFrame is kept beyond this callback.
-            Marshal.Copy(capturedImageData, src, 0, capturedImageWidth * capturedImageHeight);
-            src.CopyTo(CurrentFrame, 0);
+            Marshal.Copy(capturedImageData, CurrentFrame, 0, capturedImageWidth * capturedImageHeight);
 
             // The SDK writes a grade into quality, and the switch below turns it into a
             // percentage before it is passed on as the sample quality. Grade 1 maps to 100, grade
